@@ -1,0 +1,39 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class CardsScaler : MonoBehaviour
+{
+    [Header("General")]
+    public Canvas canvas;
+
+    public CanvasScaler scaler;
+
+    [HideInInspector] public float ratio;
+    [HideInInspector] public Vector2 resolution; 
+
+    // Start is called before the first frame update
+    protected void Start()
+    {
+        ratio = scaler.referenceResolution.x / scaler.referenceResolution.y;
+    }
+
+    public void ReCheck(float currentRatio, CanvasPositioner activeCanvasPositioner)
+    {
+        ratio = activeCanvasPositioner.ratio;
+
+        var positioner = activeCanvasPositioner.GetComponent<CanvasScaler>();
+        if(positioner != null)
+            resolution = positioner.referenceResolution;
+        
+
+        scaler.referenceResolution = resolution;
+        if (currentRatio > ratio)
+        {
+            scaler.matchWidthOrHeight = 1.0f;
+        }else
+        {
+            scaler.matchWidthOrHeight = 0f;
+            return;
+        }
+    }
+}
