@@ -158,7 +158,7 @@ public class Menu : MonoBehaviour, IState
         // Everything else
         CopyRectValues(positions.menu.exit, menu.exit);
         CopyRectValues(positions.menu.instructionsPopup, menu.instructionsPopup);
-        CopyRectValues(positions.menu.IXTAFENLogo, menu.IXTAFENLogo);
+        CopyRectValues(positions.menu.HSGLogo, menu.HSGLogo);
         CopyRectValues(positions.menu.updateButton, menu.updateButton);
         CopyRectValues(positions.menu.saveArea, menu.saveArea);
         CopyRectValues(positions.menu.optionsButton, menu.optionsButton);
