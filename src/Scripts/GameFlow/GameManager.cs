@@ -353,7 +353,7 @@ public class GameManager : Singleton<GameManager>
 		alertConfirmButton.onClick.AddListener(onConfirm);
 		alertWindowText.text = message;
 		alertCancelButtonText.text = cancelButton;
-		var child = alertConfirmButton.GetComponentInChildren<Text>();
+		var child = alertConfirmButton.GetComponentInChildren<Text>(true);
 		if (child)
 			child.text = confirmButton;
 

@@ -205,7 +205,7 @@ public class CardGenerator : Singleton<CardGenerator>
 	{
 		CardManager.ReturnCardsToDeck(false);
 
-		Card[] card = Singleton<GameManager>.Instance.cards.GetComponentsInChildren<Card>();
+		Card[] card = Singleton<GameManager>.Instance.cards.GetComponentsInChildren<Card>(true);
 		foreach(Card a in card)
 			Destroy(a.gameObject);
 
@@ -306,6 +306,7 @@ public class CardGenerator : Singleton<CardGenerator>
 		g.ToggleShowHide (true);
 		g.transform.position = Vector3.zero;
 
+		CardManager.pool.Add(g);
 		return g;
 	}
 
