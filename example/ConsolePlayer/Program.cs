@@ -2,7 +2,8 @@ using System;
 using System.IO;
 
 /// <summary>
-/// dotnet run --project example/ConsolePlayer -- [--data DIR] [--screen WxH]
+/// dotnet run --project example/ConsolePlayer -- [--data DIR] [--screen WxH] [--update-server URL]
+/// --update-server sets FOF_UPDATE_SERVER, which points the game's update host https://game.example at URL.
 /// Boots the game, prints the screen, then carries out one command a line from standard input and prints
 /// the screen again, until quit, the end of input, or the game quits.
 /// </summary>
@@ -15,10 +16,11 @@ public static class Program
 		for (int i = 0; i < args.Length; i++)
 		{
 			if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+			else if (args[i] == "--update-server" && i + 1 < args.Length) Environment.SetEnvironmentVariable(UnityEngine.Networking.UnityWebRequest.UpdateServerVariable, args[++i]);
 			else if (args[i] == "--screen" && i + 1 < args.Length && TryParseSize(args[++i], out width, out height)) { }
 			else
 			{
-				Console.Error.WriteLine("Usage: ConsolePlayer [--data DIR] [--screen WxH]");
+				Console.Error.WriteLine("Usage: ConsolePlayer [--data DIR] [--screen WxH] [--update-server URL]");
 				return 2;
 			}
 		}

@@ -4,6 +4,8 @@
 //   GET /updaterequest/versions  with <folder>/versions.json (Content-Type: application/json)
 //   GET /updaterequest/cards     with <folder>/Decks.csv     (Content-Type: text/plain)
 //   GET /updaterequest/talents   with <folder>/Talents.csv   (Content-Type: text/plain)
+// A file <folder>/content-type, when present, gives the versions reply's Content-Type instead (its text,
+// trimmed, when not empty), to try a server that answers with a wrong one. An empty file is served as an empty reply.
 // A missing file, any other path or any other method answers 404. The files are read fresh on every
 // request, so a test can change them while the server runs. It runs until it is killed (or Ctrl+C).
 using System;
@@ -62,6 +64,8 @@ public static class Program
 			body = File.ReadAllBytes(Path.Combine(folder, file));
 			response.StatusCode = 200;
 			response.ContentType = contentType;
+			string custom = file == "versions.json" && File.Exists(Path.Combine(folder, "content-type")) ? File.ReadAllText(Path.Combine(folder, "content-type")).Trim() : "";
+			if (custom != "") response.ContentType = custom;
 		}
 		else
 		{
