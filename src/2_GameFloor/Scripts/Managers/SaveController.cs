@@ -1132,6 +1132,7 @@ public class SaveController : Singleton<SaveController>
         Debug.LogWarning("Deleting all saves!");
         PlayerPrefs.DeleteAll();
         PlayerPrefs.SetInt("SaveSlotIncrement", 0);
+        Singleton<GameManager>.Instance.activeSaveSlots.Clear();
         GameManager.GameState.Exit();
         Singleton<ScenesManager>.Instance.LoadScene(ScenesManager.SceneTypes.Menu);
     }
