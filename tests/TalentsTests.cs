@@ -64,4 +64,113 @@ public class TalentsTests : IDisposable
 		Assert.Contains("talent 3 Captain (0,0) taken", screen);
 		Assert.Contains("PhysicalValue: 1", screen);
 	}
+
+	/// <summary>Selects the taken talent from and clicks the offered talent to.</summary>
+	void Take(int from, int to) => Run("talent " + from, "talent " + to);
+
+	static string[] Labels() => Picker.talentChoiceSlotLabels.Where(l => l.activeSelf).Select(l => l.GetComponentInChildren<Text>().text).ToArray();
+
+	static int[] Offered() => Game.allTalents.Where(t => t.gameObject.activeInHierarchy && !Game.avatarTalents.Contains(t) && t.GetComponent<Button>().interactable)
+		.Select(t => t.id).OrderBy(i => i).ToArray();
+
+	[Fact]
+	public void SelectingATalentOffersItsConnections()
+	{
+		NewAvatar("Adventurer");
+		Run("talent 1");
+		Assert.Same(T(1), Picker.selectedTalent);
+		Assert.True(T(1).selectionMark.activeSelf);
+		Assert.True(Picker.talentChoiceWindow.gameObject.activeSelf);
+		// Adventurer: S8, S9, O10, C11, C12 in four slots; 10 is a card value node with its S32 and O33 as small markers.
+		Assert.Equal(new[] { 8, 9, 10, 11 }, Offered());
+		Assert.Equal(new[] { "+1", "+0", "+2", "+0" }, Labels());
+		foreach (int small in new[] { 32, 33 })
+		{
+			Assert.True(T(small).gameObject.activeInHierarchy);
+			Assert.False(T(small).GetComponent<Button>().interactable);
+			Assert.Equal(0.5f, T(small).transform.localScale.x);
+		}
+		Assert.StartsWith("Talent " + 32 + " is not interactable", player.Run("talent 32"));
+
+		Run("click ChoicesNext");
+		Assert.Equal(new[] { 9, 10, 11, 12 }, Offered());
+		Run("click ChoicesNext"); // no further
+		Assert.Equal(new[] { 9, 10, 11, 12 }, Offered());
+		Run("click ChoicesPrevious");
+		Assert.Equal(new[] { 8, 9, 10, 11 }, Offered());
+
+		var filter = Picker.GetComponentsInChildren<Button>(true).Single(b => b.name == "FilterPhysical").GetComponent<Image>();
+		Run("click FilterPhysical"); // only physical: Hardy 8 and Path of Steel 11
+		Assert.Equal(new[] { 8, 11 }, Offered());
+		Assert.Equal(Color.green, filter.color);
+		Run("click FilterPhysical"); // physical filtered out
+		Assert.Equal(new[] { 9, 10, 12 }, Offered());
+		Assert.Equal(Color.red, filter.color);
+		Run("click FilterPhysical"); // neutral
+		Assert.Equal(new[] { 8, 9, 10, 11 }, Offered());
+		Assert.Equal(Color.white, filter.color);
+
+		Run("talent 1");
+		Assert.Null(Picker.selectedTalent);
+		Assert.False(T(1).selectionMark.activeSelf);
+		Assert.False(Picker.talentChoiceWindow.gameObject.activeSelf);
+		Assert.Empty(Offered());
+		Assert.DoesNotContain("offered", player.Screen());
+	}
+
+	[Fact]
+	public void MagicIsNotOfferedFromAClassOnceTheAvatarHasMagic()
+	{
+		NewAvatar("Scholar");
+		Run("talent 6");
+		Assert.Equal(new[] { 25, 26, 27 }, Offered()); // 26 and 27 are magic
+		Run("talent 27");
+		Assert.Equal(new[] { 6, 27 }, Taken());
+		Run("talent 6");
+		Assert.Equal(new[] { 25 }, Offered());
+		Run("talent 6", "talent 27"); // not from a class: Occult Lore offers its magic choices
+		Assert.Equal(new[] { 43, 44 }, Offered());
+	}
+
+	[Fact]
+	public void AddingTalentsCountsTheirXpAndClasses()
+	{
+		NewAvatar("Captain");
+		Take(3, 16);
+		Assert.Equal(3, T(16).preservedParent);
+		Assert.Contains("XpLabel: 1 xp", player.Screen());
+		Assert.Contains("talent 16 Commanding Voice", player.Screen());
+		Assert.Null(Picker.selectedTalent);
+		Take(16, 36); // first capstone: 1
+		Take(3, 18);
+		Take(18, 37);
+		Assert.Equal(18, T(37).preservedParent);
+		Take(37, 7); // a second class: 2
+		Assert.True(Game.classTactician);
+		Assert.Equal(37, T(7).preservedParent);
+		Assert.Equal("Captain", Game.firstClass);
+		Assert.Same(T(37), T(7).branchParent);
+		Take(7, 29);
+		Take(29, 45); // second capstone: 2
+		Take(7, 30); // boss card node
+		Assert.Equal(new[] { 3, 7, 16, 18, 29, 30, 36, 37, 45 }, Taken());
+		string screen = player.Screen();
+		Assert.Contains("XpLabel: 10 xp", screen);
+		foreach (var t in Game.avatarTalents) Assert.Contains("talent " + t.id + " " + t.title + " (" + t.gridX + "," + t.gridY + ") taken", screen);
+		Assert.Equal(9, Game.avatarTalents.Select(t => (t.gridX, t.gridY)).Distinct().Count());
+		Assert.Equal(1, Game.bosscardsAllowed);
+
+		Run("click Menu");
+		Assert.IsType<Menu>(GameManager.GameState);
+		Assert.Equal(2, Game.bosscardsAllowed);
+		Assert.Equal(35, Game.maxCardValue);
+
+		Run("click new Saveslot button", "click PickAthlete");
+		Assert.False(Game.classCaptain || Game.classTactician);
+		Take(2, 15); // card value node
+		Assert.Contains("XpLabel: 1 xp", player.Screen());
+		Run("click Menu");
+		Assert.Equal(36, Game.maxCardValue);
+		Assert.Equal(1, Game.bosscardsAllowed);
+	}
 }
