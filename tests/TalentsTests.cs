@@ -173,4 +173,109 @@ public class TalentsTests : IDisposable
 		Assert.Equal(36, Game.maxCardValue);
 		Assert.Equal(1, Game.bosscardsAllowed);
 	}
+
+	[Fact]
+	public void SpectraNodeOpensTheSpectraWindow()
+	{
+		NewAvatar("Diplomat");
+		Take(5, 24);
+		Assert.True(Picker.spectraChoiceWindow.activeSelf);
+		Assert.Equal(new[] { 22, 23, 24, 49, 50, 51 }, Offered());
+		Assert.Equal(new[] { "+0", "+1", "+3" }, Labels());
+		Assert.All(new[] { 49, 50, 51 }, id => Assert.Same(Picker.spectraDisplayField.transform, T(id).transform.parent));
+		Run("call TalentsPicker.CancelSpectraWindow");
+		Assert.False(Picker.spectraChoiceWindow.activeSelf);
+		Assert.Equal(new[] { 5 }, Taken());
+
+		Run("talent 24", "talent 50");
+		Assert.False(Picker.spectraChoiceWindow.activeSelf);
+		Assert.Equal(new[] { 5, 24, 50 }, Taken());
+		Assert.Equal(5, T(24).preservedParent);
+		Assert.Equal(24, T(50).preservedParent);
+		Assert.Contains("XpLabel: 1 xp", player.Screen()); // the spectra start node is free
+		Assert.Contains("talent 50 Noble", player.Screen());
+	}
+
+	[Fact]
+	public void RemovingTalents()
+	{
+		NewAvatar("Captain");
+		Run("click DeleteAvatar", "click AlertCancel");
+		Run("call TalentsPicker.RequestRemoveSelectedTalent");
+		Assert.Contains("AlertText: No talent selected.", player.Screen());
+		Run("click AlertBack");
+		Take(3, 18);
+		Take(18, 37);
+		Take(37, 7);
+
+		Run("talent 18", "click RemoveTalent");
+		Assert.Contains("This will remove the selected Field Orders talent. Are you sure?", player.Screen());
+		Run("click AlertConfirm");
+		Assert.Contains("AlertText: Cannot remove talents that are branched from", player.Screen());
+		Run("click AlertBack");
+		Assert.Equal(new[] { 3, 7, 18, 37 }, Taken());
+
+		Run("talent 7", "click RemoveTalent", "click AlertCancel");
+		Assert.Equal(new[] { 3, 7, 18, 37 }, Taken());
+		Run("click RemoveTalent", "click AlertConfirm");
+		Assert.Equal(new[] { 3, 18, 37 }, Taken());
+		Assert.False(Game.classTactician);
+		Assert.True(Game.classCaptain);
+		Assert.Null(Picker.selectedTalent);
+		Assert.Contains("XpLabel: 2 xp", player.Screen());
+		Assert.DoesNotContain("Tactician", player.Screen());
+
+		NewAvatar("Diplomat");
+		Run("talent 5", "talent 24", "talent 50");
+		Run("talent 50", "click RemoveTalent", "click AlertConfirm");
+		Assert.Equal(new[] { 5 }, Taken());
+		Assert.Contains("XpLabel: 0 xp", player.Screen());
+	}
+
+	[Fact]
+	public void AptitudesWithinTheRulesAndThePool()
+	{
+		NewAvatar("Athlete");
+		string screen = player.Screen();
+		Assert.Contains("[button] PhysicalUp", screen);
+		Assert.DoesNotContain("Down:", screen);
+		Run("click PhysicalUp", "click PhysicalUp", "click PhysicalUp");
+		Assert.Equal((4, 0), (Game.aptitudePhysical, Game.aptitudePointsPool));
+		screen = player.Screen();
+		Assert.Contains("PhysicalValue: 4", screen);
+		Assert.Contains("[button] PhysicalDown", screen);
+		Assert.DoesNotContain("Up:", screen); // the pool is spent
+		Run("call TalentsPicker.AddPhysicalAptitude", "call TalentsPicker.AddWealthAptitude");
+		Assert.Equal((4, 1, 0), (Game.aptitudePhysical, Game.aptitudeWealth, Game.aptitudePointsPool));
+		Run("click PhysicalDown", "click PhysicalDown", "click PhysicalDown");
+		Assert.DoesNotContain("PhysicalDown", player.Screen());
+		Run("call TalentsPicker.RemovePhysicalAptitude");
+		Assert.Equal((1, 3), (Game.aptitudePhysical, Game.aptitudePointsPool));
+
+		Run("click MagicalUp", "click MagicalUp");
+		Assert.Equal(3, Game.aptitudeMagical);
+		Assert.DoesNotContain("MagicalUp", player.Screen()); // Magical stops at 3
+		Run("call TalentsPicker.AddMagicalAptitude", "click WealthUp");
+		Assert.Equal((3, 2, 0), (Game.aptitudeMagical, Game.aptitudeWealth, Game.aptitudePointsPool));
+		Assert.DoesNotContain("WealthUp", player.Screen());
+
+		Take(2, 13); // Strong Arm: a physical aptitude increase
+		Assert.Contains("PhysicalValue: 2", player.Screen());
+		Take(2, 14); // Sprinter: a physical sub-aptitude
+		Assert.Contains("PhysicalValue: 2+", player.Screen());
+		Assert.Equal(1, Game.aptitudePhysical);
+
+		// Rules not enforced (the Menu's option): 0 to 10, whatever the pool
+		player.Boot(dir, 1920, 1080);
+		Run("click Options", "click EnforceRules", "click OptionsBack", "click new Saveslot button", "click PickAthlete");
+		Run("click SocialDown");
+		Assert.Equal(0, Game.aptitudeSocial);
+		Assert.DoesNotContain("SocialDown", player.Screen());
+		for (int i = 0; i < 9; i++) Run("click PhysicalUp");
+		Assert.Equal((10, -5), (Game.aptitudePhysical, Game.aptitudePointsPool));
+		screen = player.Screen();
+		Assert.Contains("PhysicalValue: 10", screen);
+		Assert.DoesNotContain("PhysicalUp", screen);
+		Assert.Contains("WealthUp", screen);
+	}
 }
