@@ -278,4 +278,50 @@ public class TalentsTests : IDisposable
 		Assert.DoesNotContain("PhysicalUp", screen);
 		Assert.Contains("WealthUp", screen);
 	}
+
+	[Fact]
+	public void NameInstructionsLeavingAndDeletingTheAvatar()
+	{
+		NewAvatar("Scholar");
+		Run("type AvatarName Bob");
+		Assert.Equal("Bob", Game.avatarName);
+		Run("click Instructions");
+		Assert.Contains("InstructionsText: Click a taken talent", player.Screen());
+		Run("click InstructionsClose");
+		Assert.DoesNotContain("InstructionsText", player.Screen());
+
+		// Play: the default deck is 20 cards of value 33 with one boss card
+		Card extra = CardManager.deck.First(c => !c.isBossCard), boss = CardManager.pool.Single(c => c.id == 39);
+		CardManager.SendCardToZone(extra, CardManager.pool);
+		Run("click Play");
+		Assert.Contains("AlertText: You have less than 20 cards.", player.Screen());
+		Run("click AlertBack");
+		CardManager.SendCardToZone(extra, CardManager.deck);
+		CardManager.SendCardToZone(boss, CardManager.deck); // value 4
+		Run("click Play");
+		string screen = player.Screen();
+		Assert.DoesNotContain("less than 20", screen);
+		Assert.Contains("The deckvalue exceeds your limit.", screen);
+		Assert.Contains("You have too many boss cards.", screen);
+		Run("click AlertBack");
+		Assert.IsType<TalentsPicker>(GameManager.GameState);
+		Assert.Empty(Game.activeSaveSlots);
+
+		Run("click Menu"); // saves the avatar
+		Assert.IsType<Menu>(GameManager.GameState);
+		Assert.Contains("[button] Saveslot 1: Bob", player.Screen());
+		Assert.Contains("\"Bob\"", PlayerPrefs.GetString("saveslot1data"));
+
+		Run("click Saveslot 1: Bob", "click DeleteAvatar");
+		Assert.Contains("Are you sure you wish to delete this avatar?", player.Screen());
+		Run("click AlertConfirm");
+		Assert.IsType<Menu>(GameManager.GameState);
+		Assert.Empty(Game.activeSaveSlots);
+		Assert.DoesNotContain("Saveslot 1", player.Screen());
+
+		Run("click new Saveslot button", "click PickAthlete", "click Deckbuilder"); // saves it too
+		Assert.Equal(ScenesManager.SceneTypes.Deckbuilder, Singleton<ScenesManager>.Instance.currentScene);
+		Assert.Single(Game.activeSaveSlots);
+		Assert.Contains("Athlete", PlayerPrefs.GetString("saveslot" + Game.activeSaveSlots[0] + "data"));
+	}
 }
