@@ -1,0 +1,169 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Issue 7: the Play screen, reached as the game reaches it (avatar set, default deck in the deck), tried as a new user would.</summary>
+public class PlayTests : IDisposable
+{
+	readonly string dir = Path.Combine(Path.GetTempPath(), "fof-play-" + Guid.NewGuid().ToString("N"));
+	readonly Player player = new Player();
+
+	public void Dispose()
+	{
+		if (Directory.Exists(dir)) Directory.Delete(dir, true);
+	}
+
+	static GameManager Game => Singleton<GameManager>.Instance;
+	static Play Play => UnityEngine.Object.FindObjectOfType<Play>();
+	static int[] Ids(System.Collections.Generic.List<Card> zone) => zone.Select(c => c.id).ToArray();
+	static Card Find(int id) => CardManager.pool.Concat(Game.cards.GetComponentsInChildren<Card>(true)).First(c => c.id == id);
+
+	/// <summary>Boots, sets the avatar, moves the default deck from the pool into the deck and loads Play, as the talent picker and deck builder do.</summary>
+	int[] EnterPlay(Action<GameManager> avatar)
+	{
+		player.Boot(dir, 1920, 1080);
+		player.Run("click AlertCancel");
+		avatar(Game);
+		int[] ids = Game.defaultDeck.text.Split(',').Select(int.Parse).ToArray();
+		foreach (int id in ids) CardManager.SendCardToZone(CardManager.pool.Single(c => c.id == id), CardManager.deck);
+		GameManager.GameState.Exit();
+		foreach (Card card in CardManager.pool) card.ToggleShowHide(false); // as the talent picker's Enter does on the way here
+		Singleton<ScenesManager>.Instance.LoadScene(ScenesManager.SceneTypes.Play);
+		player.Settle();
+		return ids;
+	}
+
+	/// <summary>Puts these cards on top of the deck, in this order (the deck is shuffled on entering).</summary>
+	static void Top(params int[] ids)
+	{
+		foreach (int id in ids.Reverse())
+		{
+			Card card = CardManager.deck.Single(c => c.id == id);
+			CardManager.deck.Remove(card);
+			CardManager.deck.Insert(0, card);
+		}
+	}
+
+	/// <summary>Clicks a card as a user does, a moment after the last click (a card ignores a click right after its last one).</summary>
+	string Click(int id)
+	{
+		for (int i = 0; i < 12; i++) StandIn.Frame(Player.Step);
+		return player.Run("card " + id);
+	}
+
+	void Draw(int n)
+	{
+		for (int i = 0; i < n; i++) Assert.Equal("", player.Run("click Deck"));
+	}
+
+	string Alert()
+	{
+		string text = Game.alertWindow.activeSelf ? Game.alertWindowText.text : "";
+		player.Run("click AlertBack");
+		return text;
+	}
+
+	[Fact]
+	public void EnteringShowsTheShuffledDeckFaceDownAndTheAvatarsClassZones()
+	{
+		int[] ids = EnterPlay(g => { g.classDetective = true; g.classCaptain = true; });
+
+		Assert.IsType<Play>(GameManager.GameState);
+		Assert.Equal(20, CardManager.deck.Count);
+		Assert.Equal(ids.OrderBy(i => i), Ids(CardManager.deck).OrderBy(i => i));
+		Assert.NotEqual(ids, Ids(CardManager.deck));
+		Assert.All(CardManager.deck, c => Assert.True(c.cardState == Card.CardState.Deck && !c.isFaceUp && !c.isVisible));
+		Assert.True(CardManager.pool.All(c => !ids.Contains(c.id)));
+		Assert.Equal("20", Play.deckCounter.text);
+		Assert.Equal("0", Play.discardCounter.text);
+		Assert.True(Play.analyse.activeSelf && Play.marked.activeSelf);
+		Assert.False(Play.retained.activeSelf || Play.exchangedPile.activeSelf || Play.discardPileViewer.activeSelf || Play.selectedValue.activeSelf);
+		Assert.Equal(Play.basePlayInstructions + "\n" + Play.captainPlayInstructions + "\n" + Play.detectivePlayInstructions, Play.playInstructionsText.text);
+
+		string screen = player.Screen();
+		Assert.Contains("DeckCounter: 20", screen);
+		Assert.Contains("[button] Analyse", screen);
+		Assert.Contains("[button] Mark", screen);
+		Assert.DoesNotContain("Retain", screen);
+		Assert.DoesNotContain("Cards:", screen);
+		player.Run("click Instructions");
+		Assert.Contains("PlayInstructionsText: " + Play.basePlayInstructions, player.Screen());
+		Assert.False(Game.cards.activeSelf);
+		player.Run("click InstructionsClose");
+		Assert.True(Game.cards.activeSelf);
+	}
+
+	[Fact]
+	public void DrawTakesTheTopCardUntilTheHandIsFullOrTheDeckEmpty()
+	{
+		EnterPlay(g => { });
+		int top = CardManager.deck[0].id;
+
+		Draw(1);
+		Assert.Equal(new[] { top }, Ids(CardManager.hand));
+		Assert.True(CardManager.hand[0].isFaceUp && CardManager.hand[0].isVisible);
+		Assert.Equal("19", Play.deckCounter.text);
+		Assert.Contains("card " + top + " ", player.Screen());
+
+		Draw(5);
+		Draw(1);
+		Assert.Equal(6, CardManager.hand.Count);
+		Assert.StartsWith("You are already holding 6 cards.", Alert());
+		for (int i = 0; i < 3; i++)
+		{
+			player.Run("click DiscardHand");
+			Draw(i < 2 ? 6 : 2);
+		}
+		Assert.Empty(CardManager.deck);
+		Draw(1);
+		Assert.Equal(2, CardManager.hand.Count);
+		Assert.StartsWith("No more cards to draw. Please shuffle your deck.", Alert());
+	}
+
+	[Fact]
+	public void PlayingSumsThePlayedCardsAndDiscardingFillsThePileViewer()
+	{
+		EnterPlay(g => { });
+		Top(1, 22, 5, 6, 7, 8, 9, 10, 13, 14);
+		Draw(2);
+
+		Click(1); // Shove: physical 1, value 0
+		Assert.Equal(Card.CardState.Selected, Find(1).cardState);
+		Assert.False(Play.selectedValue.activeSelf);
+		Assert.Equal("1", Play.selectedPhysicalValueText.text);
+		Assert.False(Play.selectedSocialValue.activeSelf || Play.selectedMentalValue.activeSelf || Play.selectedMagicalValue.activeSelf);
+		Click(22); // Rousing Cheer: physical 1, social 3, value 3
+		string screen = player.Screen();
+		Assert.Contains("PlayedValueText: 3", screen);
+		Assert.Contains("PlayedPhysicalText: 2", screen);
+		Assert.Contains("PlayedSocialText: 3", screen);
+		Assert.DoesNotContain("PlayedMental", screen);
+
+		Click(1);
+		Assert.Equal(new[] { 1 }, Ids(CardManager.discardPile));
+		Assert.False(Find(1).isVisible);
+		Assert.Equal("1", Play.selectedPhysicalValueText.text);
+		Assert.Equal("1", Play.discardCounter.text);
+
+		Draw(6);
+		Assert.Equal(new[] { 5, 6, 7, 8, 9, 10 }, Ids(CardManager.hand));
+		player.Run("click DiscardHand");
+		Draw(2);
+		player.Run("click DiscardHand");
+		Assert.Equal(new[] { 1, 5, 6, 7, 8, 9, 10, 13, 14 }, Ids(CardManager.discardPile));
+		Assert.Empty(CardManager.hand);
+
+		player.Run("click DiscardPile");
+		Assert.True(Play.discardPileViewer.activeSelf);
+		Assert.Equal(new[] { 1, 5, 6, 7, 8, 9 }, CardManager.discardPile.Where(c => c.isVisible).Select(c => c.id));
+		player.Run("click DiscardScrollRight");
+		player.Run("click DiscardScrollRight");
+		Assert.Equal(new[] { 5, 6, 7, 8, 9, 10, 13 }, CardManager.discardPile.Where(c => c.isVisible).Select(c => c.id));
+		Assert.Contains("card 13 Heavy Lift (DiscardPile)", player.Screen());
+		player.Run("click DiscardPileClose");
+		Assert.False(Play.discardPileViewer.activeSelf);
+		Assert.All(CardManager.discardPile, c => Assert.False(c.isVisible));
+	}
+}
