@@ -166,4 +166,98 @@ public class PlayTests : IDisposable
 		Assert.False(Play.discardPileViewer.activeSelf);
 		Assert.All(CardManager.discardPile, c => Assert.False(c.isVisible));
 	}
+
+	[Fact]
+	public void ShuffleBlinksWhileThePileIsBiggerAndIsRefusedForACaptainWithTwoMarkedCards()
+	{
+		EnterPlay(g => g.classCaptain = true);
+		for (int i = 0; i < 2; i++)
+		{
+			Draw(6);
+			player.Run("click DiscardHand");
+		}
+		Assert.Equal("8", Play.deckCounter.text);
+		Color blink = Play.shuffleButtonText.color;
+		Assert.True(blink == Color.red || blink == Color.yellow);
+		for (int i = 0; i < 20; i++) StandIn.Frame(Player.Step);
+		Assert.True(Play.shuffleButtonText.color != blink && (Play.shuffleButtonText.color == Color.red || Play.shuffleButtonText.color == Color.yellow));
+
+		player.Run("click Shuffle");
+		Assert.Equal(20, CardManager.deck.Count);
+		Assert.Empty(CardManager.discardPile);
+		Assert.All(CardManager.deck, c => Assert.Equal(Card.CardState.Deck, c.cardState));
+		Assert.Equal("0", Play.discardCounter.text);
+		Assert.Equal(Color.white, Play.shuffleButtonText.color);
+
+		Draw(3);
+		player.Run("click Mark");
+		Click(CardManager.hand[0].id);
+		Click(CardManager.hand[0].id);
+		player.Run("click DiscardHand");
+		player.Run("click Shuffle");
+		Assert.Equal("You cannot shuffle if you have more than 1 marked card.", Alert());
+		Assert.Single(CardManager.discardPile);
+		Game.gameSettings |= GameManager.Settings.DontEnforceRules;
+		player.Run("click Shuffle");
+		Assert.Empty(CardManager.discardPile);
+		Assert.Equal(18, CardManager.deck.Count);
+		Assert.Equal(2, CardManager.marked.Count);
+	}
+
+	[Fact]
+	public void UndoTakesBackTheMovesOneByOneUntilAShuffle()
+	{
+		EnterPlay(g => { });
+		Top(5, 6, 7);
+		Draw(3);
+		Click(5);
+		player.Run("click DiscardHand");
+		Assert.Equal(new[] { 6, 7 }, Ids(CardManager.discardPile));
+
+		player.Run("click Undo");
+		Assert.Equal(new[] { 6, 7 }, Ids(CardManager.hand));
+		Assert.Contains("card 6 Charm (Hand)", player.Screen());
+		player.Run("click Undo");
+		Assert.Equal(new[] { 6, 7, 5 }, Ids(CardManager.hand));
+		Assert.Empty(CardManager.selected);
+		player.Run("click Undo");
+		Assert.Equal(new[] { 6, 5 }, Ids(CardManager.hand));
+		Assert.Equal(7, CardManager.deck.Last().id);
+		Assert.False(Find(7).isVisible);
+		Assert.Equal("18", Play.deckCounter.text);
+
+		Click(5);
+		Click(5);
+		player.Run("click Shuffle");
+		Assert.Empty(GameManager.actionMemory);
+		player.Run("click Undo");
+		Assert.Equal(new[] { 6 }, Ids(CardManager.hand));
+		Assert.Equal(19, CardManager.deck.Count);
+	}
+
+	[Fact]
+	public void DetectiveAnalysesTheTopCardDrawsItOrPutsItAtTheBottom()
+	{
+		EnterPlay(g => g.classDetective = true);
+		Top(13, 14);
+
+		player.Run("click Analyse");
+		Assert.True(Play.analyseCard.gameObject.activeInHierarchy);
+		Assert.Equal((13, "Heavy Lift"), (Play.analyseCard.id, Play.analyseCard.nameDisplay.text));
+		Assert.Equal(Play.classAbilityToggleActive, Play.analyseToggle.color);
+		Assert.Equal(Card.CardState.Deck, Find(13).cardState);
+		player.Run("click ChangeTopCard");
+		Assert.Equal(13, CardManager.deck.Last().id);
+		Assert.Equal(14, CardManager.deck[0].id);
+		Assert.False(Play.analyseCard.gameObject.activeSelf || Play.changeTopCardButton.activeSelf);
+		Assert.Equal(Play.classAbilityToggleInactive, Play.analyseToggle.color);
+
+		player.Run("click Analyse");
+		Assert.Equal(14, Play.analyseCard.id);
+		Assert.Equal("Draw", Play.ActionDisplayCard(Play.analyseCard));
+		player.Run("click AnalyseCard");
+		Assert.Equal(new[] { 14 }, Ids(CardManager.hand));
+		Assert.False(Play.analyseCard.gameObject.activeSelf);
+		Assert.Equal(19, CardManager.deck.Count);
+	}
 }
