@@ -260,4 +260,94 @@ public class PlayTests : IDisposable
 		Assert.False(Play.analyseCard.gameObject.activeSelf);
 		Assert.Equal(19, CardManager.deck.Count);
 	}
+
+	[Fact]
+	public void ScholarRetainsOneCardAndDrawsOrDiscardsIt()
+	{
+		EnterPlay(g => g.classScholar = true);
+		Top(5, 6, 7);
+		Draw(3);
+		Assert.DoesNotContain("RetainedDiscard", player.Screen());
+
+		player.Run("click Retain");
+		Assert.Equal(Play.classAbilityToggleActive, Play.retainToggle.color);
+		Click(5);
+		Assert.Equal(new[] { 5 }, Ids(CardManager.retained));
+		Assert.Equal(Card.CardState.Retained, Find(5).cardState);
+		Assert.Equal(Play.classAbilityToggleInactive, Play.retainToggle.color);
+		Assert.Contains("[button] RetainedDiscard", player.Screen());
+		Click(6);
+		Assert.Equal(new[] { 7, 6 }, Ids(CardManager.hand.Concat(CardManager.selected).ToList()));
+
+		player.Run("click Retain");
+		Click(7);
+		Assert.Equal(new[] { 7 }, Ids(CardManager.retained));
+		Assert.Equal(new[] { 5 }, Ids(CardManager.discardPile));
+		Click(7);
+		Assert.Equal(new[] { 7 }, Ids(CardManager.hand));
+		Assert.Empty(CardManager.retained);
+
+		player.Run("click Retain");
+		Click(7);
+		player.Run("click RetainedDiscard");
+		Assert.Equal(new[] { 5, 7 }, Ids(CardManager.discardPile));
+		Assert.DoesNotContain("RetainedDiscard", player.Screen());
+	}
+
+	[Fact]
+	public void AnAdaptedCardCanBeRetainedOnlyWhenRulesAreOff()
+	{
+		EnterPlay(g => { g.classScholar = true; g.classTactician = true; });
+		Top(13, 5, 6, 7);
+		Draw(1);
+		player.Run("click DiscardHand");
+		Draw(3);
+		player.Run("click DiscardPile");
+		Click(13);
+		Click(5);
+		Click(6);
+		Click(7);
+		player.Run("click AcceptExchange");
+		Assert.Equal(new[] { 13 }, Ids(CardManager.hand));
+		Assert.Equal(new[] { 13 }, CardManager.adaptedIDs);
+
+		player.Run("click DiscardPileClose");
+		Assert.Equal("", player.Run("click Retain"));
+		Assert.Equal("Invalid retain", Play.ActionDisplayCard(Find(13)));
+		Click(13);
+		Assert.StartsWith("Adapted cards should go to the bottom of the deck", Alert());
+		Assert.Equal(Card.CardState.Hand, Find(13).cardState);
+		Game.gameSettings |= GameManager.Settings.DontEnforceRules;
+		Click(13);
+		Assert.Equal(Card.CardState.Retained, Find(13).cardState);
+	}
+
+	[Fact]
+	public void CaptainMarksHandCardsScrollsThemAndDiscardsOne()
+	{
+		EnterPlay(g => g.classCaptain = true);
+		Top(1, 2, 3, 4, 5, 6, 7);
+		Draw(6);
+		player.Run("click Mark");
+		Assert.Equal("Mark", Play.ActionDisplayCard(Find(1)));
+		foreach (int id in new[] { 1, 2, 3, 4, 5, 6 }) Click(id);
+		Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, Ids(CardManager.marked));
+		Assert.Equal(new[] { 1, 2, 3, 4 }, CardManager.marked.Where(c => c.isVisible).Select(c => c.id));
+		player.Run("click MarkedScrollRight");
+		player.Run("click MarkedScrollRight");
+		Assert.Equal(new[] { 2, 3, 4, 5, 6 }, CardManager.marked.Where(c => c.isVisible).Select(c => c.id));
+		Assert.Contains("card 6 Charm (Marked)", player.Screen());
+		player.Run("click MarkedScrollLeft");
+		Assert.Equal(new[] { 1, 2, 3, 4, 5 }, CardManager.marked.Where(c => c.isVisible).Select(c => c.id));
+
+		Assert.Equal("Discard", Play.ActionDisplayCard(Find(3)));
+		Click(3);
+		Assert.Equal(new[] { 3 }, Ids(CardManager.discardPile));
+		Assert.Equal(5, CardManager.marked.Count);
+
+		player.Run("click Mark");
+		Draw(1);
+		Click(7);
+		Assert.Equal(new[] { 7 }, Ids(CardManager.selected));
+	}
 }
