@@ -350,4 +350,106 @@ public class PlayTests : IDisposable
 		Click(7);
 		Assert.Equal(new[] { 7 }, Ids(CardManager.selected));
 	}
+
+	[Fact]
+	public void TacticianAdaptsADiscardedCardForAHigherExchangeOrAborts()
+	{
+		EnterPlay(g => g.classTactician = true);
+		Top(27, 21, 5, 22, 1, 6);
+		Draw(1);
+		player.Run("click DiscardHand");
+		Draw(5);
+		player.Run("click DiscardPile");
+
+		Click(27); // Shield Wall, value 4
+		Assert.Same(Find(27), CardManager.adaptCard);
+		Assert.True(Play.exchangedPile.activeSelf && Play.adaptPlaceholder.activeSelf);
+		Assert.Equal(27, Play.adaptPlaceholderCard.id);
+		Assert.Contains("ExchangedValue: 0/5", player.Screen());
+		Click(21);
+		Click(5);
+		Assert.Equal(new[] { 21, 5 }, Ids(CardManager.exchanged));
+		Assert.Contains("ExchangedValue: 4/5", player.Screen());
+		player.Run("click AcceptExchange");
+		Assert.Equal("The value of the exchanged cards must be higher than the adapted card.", Alert());
+		Click(22);
+		Assert.Equal("7/5", Play.exchangedValueText.text);
+		player.Run("click AcceptExchange");
+		Assert.Equal(new[] { 1, 6, 27 }, Ids(CardManager.hand));
+		Assert.Equal(new[] { 22, 5, 21 }, Ids(CardManager.discardPile));
+		Assert.Equal(new[] { 27 }, CardManager.adaptedIDs);
+		Assert.Null(CardManager.adaptCard);
+		Assert.False(Play.exchangedPile.activeSelf);
+
+		Click(27);
+		Assert.Equal("Return to bottom of the deck", Play.ActionDisplayCard(Find(27)));
+		Click(27);
+		Assert.Equal(27, CardManager.deck.Last().id);
+		Assert.Empty(CardManager.adaptedIDs);
+
+		Click(22);
+		Click(1);
+		Click(1);
+		Assert.Equal(new[] { 6, 1 }, Ids(CardManager.hand));
+		Click(6);
+		Assert.Equal("", player.Run("click AdaptPlaceholder"));
+		Assert.Null(CardManager.adaptCard);
+		Assert.Equal(new[] { 1, 6 }, Ids(CardManager.hand));
+		Assert.False(Play.exchangedPile.activeSelf || Play.adaptPlaceholder.activeSelf);
+		Click(22);
+		Click(6);
+		Click(22);
+		Assert.Null(CardManager.adaptCard);
+		Assert.Equal(new[] { 1, 6 }, Ids(CardManager.hand));
+
+		Game.gameSettings |= GameManager.Settings.DontEnforceRules;
+		Click(21);
+		Click(1); // Shove, value 0, for Charge, value 3
+		player.Run("click AcceptExchange");
+		Assert.Equal(new[] { 6, 21 }, Ids(CardManager.hand));
+		player.Run("click DiscardHand");
+		Assert.Equal(21, CardManager.deck.Last().id);
+		Assert.Equal(new[] { 22, 5, 1, 6 }, Ids(CardManager.discardPile));
+	}
+
+	string Hover(int id)
+	{
+		Assert.Equal("", player.Run("hover " + id));
+		Card card = Find(id);
+		Assert.True(card.actionDisplayObject.activeSelf);
+		Assert.Same(card.cardImage, Play.cardArtDisplay.sprite);
+		return card.actiondisplay.text;
+	}
+
+	[Fact]
+	public void PointingAtACardTellsItsActionAndMenuLeavesPlay()
+	{
+		EnterPlay(g => g.classTactician = true);
+		Top(5, 6, 7, 8, 9);
+		Draw(2);
+		player.Run("click DiscardHand");
+		Draw(3);
+		Click(7);
+		player.Run("click DiscardPile");
+		Assert.Equal("Play", Hover(8));
+		Assert.Equal("Discard", Hover(7));
+		Assert.Equal("Adapt", Hover(5));
+		Click(5);
+		Click(8);
+		Assert.Equal("Exchange", Hover(9));
+		Assert.Equal("Back to hand", Hover(8));
+		Assert.Equal("Adapt instead", Hover(6));
+		Assert.Equal("Abort adapt", Hover(5));
+		Assert.Equal("Abort adapt", Play.ActionDisplayCard(Play.adaptPlaceholderCard));
+		Game.classTactician = false;
+		Assert.Equal("Play", Hover(9));
+		Assert.Equal("No action", Hover(6));
+
+		player.Run("click Menu");
+		Assert.IsType<Menu>(GameManager.GameState);
+		Assert.Null(Play);
+		Assert.Null(CardManager.adaptCard);
+		Assert.Equal(CardManager.totalCards, CardManager.pool.Count);
+		Assert.Contains("[button] new Saveslot button: New Avatar", player.Screen());
+	}
 }
