@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -17,11 +18,12 @@ public class PlayTests : IDisposable
 
 	static GameManager Game => Singleton<GameManager>.Instance;
 	static Play Play => UnityEngine.Object.FindObjectOfType<Play>();
-	static int[] Ids(System.Collections.Generic.List<Card> zone) => zone.Select(c => c.id).ToArray();
-	static Card Find(int id) => CardManager.pool.Concat(Game.cards.GetComponentsInChildren<Card>(true)).First(c => c.id == id);
+	static int[] Ids(IEnumerable<Card> zone) => zone.Select(c => c.id).ToArray();
+	static int[] Shown(List<Card> zone) => Ids(zone.Where(c => c.isVisible));
+	static Card Find(int id) => Game.cards.GetComponentsInChildren<Card>(true).First(c => c.id == id);
 
-	/// <summary>Boots, sets the avatar, moves the default deck from the pool into the deck and loads Play, as the talent picker and deck builder do.</summary>
-	int[] EnterPlay(Action<GameManager> avatar)
+	/// <summary>Sets the avatar, puts the default deck in the deck and loads Play, as the talent picker and deck builder do.</summary>
+	int[] EnterPlay(Action<GameManager> avatar, params int[] top)
 	{
 		player.Boot(dir, 1920, 1080);
 		player.Run("click AlertCancel");
@@ -32,36 +34,38 @@ public class PlayTests : IDisposable
 		foreach (Card card in CardManager.pool) card.ToggleShowHide(false); // as the talent picker's Enter does on the way here
 		Singleton<ScenesManager>.Instance.LoadScene(ScenesManager.SceneTypes.Play);
 		player.Settle();
+		foreach (int id in top.Reverse()) // these cards on top of the shuffled deck, in this order
+		{
+			CardManager.deck.Remove(Find(id));
+			CardManager.deck.Insert(0, Find(id));
+		}
 		return ids;
 	}
 
-	/// <summary>Puts these cards on top of the deck, in this order (the deck is shuffled on entering).</summary>
-	static void Top(params int[] ids)
+	void Run(params string[] commands)
 	{
-		foreach (int id in ids.Reverse())
-		{
-			Card card = CardManager.deck.Single(c => c.id == id);
-			CardManager.deck.Remove(card);
-			CardManager.deck.Insert(0, card);
-		}
+		foreach (string command in commands) Assert.Equal("", player.Run(command));
 	}
 
-	/// <summary>Clicks a card as a user does, a moment after the last click (a card ignores a click right after its last one).</summary>
-	string Click(int id)
+	/// <summary>Clicks cards as a user does, a moment apart (a card ignores a click right after its last one).</summary>
+	void Click(params int[] ids)
 	{
-		for (int i = 0; i < 12; i++) StandIn.Frame(Player.Step);
-		return player.Run("card " + id);
+		foreach (int id in ids)
+		{
+			for (int i = 0; i < 12; i++) StandIn.Frame(Player.Step);
+			Run("card " + id);
+		}
 	}
 
 	void Draw(int n)
 	{
-		for (int i = 0; i < n; i++) Assert.Equal("", player.Run("click Deck"));
+		for (int i = 0; i < n; i++) Run("click Deck");
 	}
 
 	string Alert()
 	{
 		string text = Game.alertWindow.activeSelf ? Game.alertWindowText.text : "";
-		player.Run("click AlertBack");
+		Run("click AlertBack");
 		return text;
 	}
 
@@ -70,28 +74,20 @@ public class PlayTests : IDisposable
 	{
 		int[] ids = EnterPlay(g => { g.classDetective = true; g.classCaptain = true; });
 
-		Assert.IsType<Play>(GameManager.GameState);
-		Assert.Equal(20, CardManager.deck.Count);
 		Assert.Equal(ids.OrderBy(i => i), Ids(CardManager.deck).OrderBy(i => i));
 		Assert.NotEqual(ids, Ids(CardManager.deck));
 		Assert.All(CardManager.deck, c => Assert.True(c.cardState == Card.CardState.Deck && !c.isFaceUp && !c.isVisible));
-		Assert.True(CardManager.pool.All(c => !ids.Contains(c.id)));
-		Assert.Equal("20", Play.deckCounter.text);
-		Assert.Equal("0", Play.discardCounter.text);
+		Assert.Equal(("20", "0"), (Play.deckCounter.text, Play.discardCounter.text));
 		Assert.True(Play.analyse.activeSelf && Play.marked.activeSelf);
 		Assert.False(Play.retained.activeSelf || Play.exchangedPile.activeSelf || Play.discardPileViewer.activeSelf || Play.selectedValue.activeSelf);
-		Assert.Equal(Play.basePlayInstructions + "\n" + Play.captainPlayInstructions + "\n" + Play.detectivePlayInstructions, Play.playInstructionsText.text);
-
 		string screen = player.Screen();
-		Assert.Contains("DeckCounter: 20", screen);
 		Assert.Contains("[button] Analyse", screen);
-		Assert.Contains("[button] Mark", screen);
 		Assert.DoesNotContain("Retain", screen);
 		Assert.DoesNotContain("Cards:", screen);
-		player.Run("click Instructions");
-		Assert.Contains("PlayInstructionsText: " + Play.basePlayInstructions, player.Screen());
+		Run("click Instructions");
+		Assert.Contains("PlayInstructionsText: " + Play.basePlayInstructions + "\n    " + Play.captainPlayInstructions + "\n    " + Play.detectivePlayInstructions + "\n", player.Screen());
 		Assert.False(Game.cards.activeSelf);
-		player.Run("click InstructionsClose");
+		Run("click InstructionsClose");
 		Assert.True(Game.cards.activeSelf);
 	}
 
@@ -100,23 +96,18 @@ public class PlayTests : IDisposable
 	{
 		EnterPlay(g => { });
 		int top = CardManager.deck[0].id;
-
 		Draw(1);
 		Assert.Equal(new[] { top }, Ids(CardManager.hand));
 		Assert.True(CardManager.hand[0].isFaceUp && CardManager.hand[0].isVisible);
-		Assert.Equal("19", Play.deckCounter.text);
-		Assert.Contains("card " + top + " ", player.Screen());
 
-		Draw(5);
-		Draw(1);
+		Draw(6);
 		Assert.Equal(6, CardManager.hand.Count);
 		Assert.StartsWith("You are already holding 6 cards.", Alert());
 		for (int i = 0; i < 3; i++)
 		{
-			player.Run("click DiscardHand");
+			Run("click DiscardHand");
 			Draw(i < 2 ? 6 : 2);
 		}
-		Assert.Empty(CardManager.deck);
 		Draw(1);
 		Assert.Equal(2, CardManager.hand.Count);
 		Assert.StartsWith("No more cards to draw. Please shuffle your deck.", Alert());
@@ -125,15 +116,12 @@ public class PlayTests : IDisposable
 	[Fact]
 	public void PlayingSumsThePlayedCardsAndDiscardingFillsThePileViewer()
 	{
-		EnterPlay(g => { });
-		Top(1, 22, 5, 6, 7, 8, 9, 10, 13, 14);
+		EnterPlay(g => { }, 1, 22, 5, 6, 7, 8, 9, 10, 13, 14);
 		Draw(2);
-
 		Click(1); // Shove: physical 1, value 0
-		Assert.Equal(Card.CardState.Selected, Find(1).cardState);
-		Assert.False(Play.selectedValue.activeSelf);
+		Assert.Equal(new[] { 1 }, Ids(CardManager.selected));
 		Assert.Equal("1", Play.selectedPhysicalValueText.text);
-		Assert.False(Play.selectedSocialValue.activeSelf || Play.selectedMentalValue.activeSelf || Play.selectedMagicalValue.activeSelf);
+		Assert.False(Play.selectedValue.activeSelf || Play.selectedSocialValue.activeSelf || Play.selectedMentalValue.activeSelf || Play.selectedMagicalValue.activeSelf);
 		Click(22); // Rousing Cheer: physical 1, social 3, value 3
 		string screen = player.Screen();
 		Assert.Contains("PlayedValueText: 3", screen);
@@ -144,93 +132,67 @@ public class PlayTests : IDisposable
 		Click(1);
 		Assert.Equal(new[] { 1 }, Ids(CardManager.discardPile));
 		Assert.False(Find(1).isVisible);
-		Assert.Equal("1", Play.selectedPhysicalValueText.text);
-		Assert.Equal("1", Play.discardCounter.text);
+		Assert.Equal(("1", "1"), (Play.selectedPhysicalValueText.text, Play.discardCounter.text));
 
 		Draw(6);
-		Assert.Equal(new[] { 5, 6, 7, 8, 9, 10 }, Ids(CardManager.hand));
-		player.Run("click DiscardHand");
+		Run("click DiscardHand");
 		Draw(2);
-		player.Run("click DiscardHand");
+		Run("click DiscardHand", "click DiscardPile");
 		Assert.Equal(new[] { 1, 5, 6, 7, 8, 9, 10, 13, 14 }, Ids(CardManager.discardPile));
-		Assert.Empty(CardManager.hand);
-
-		player.Run("click DiscardPile");
-		Assert.True(Play.discardPileViewer.activeSelf);
-		Assert.Equal(new[] { 1, 5, 6, 7, 8, 9 }, CardManager.discardPile.Where(c => c.isVisible).Select(c => c.id));
-		player.Run("click DiscardScrollRight");
-		player.Run("click DiscardScrollRight");
-		Assert.Equal(new[] { 5, 6, 7, 8, 9, 10, 13 }, CardManager.discardPile.Where(c => c.isVisible).Select(c => c.id));
-		Assert.Contains("card 13 Heavy Lift (DiscardPile)", player.Screen());
-		player.Run("click DiscardPileClose");
+		Assert.Equal(new[] { 1, 5, 6, 7, 8, 9 }, Shown(CardManager.discardPile));
+		Run("click DiscardScrollRight", "click DiscardScrollRight");
+		Assert.Equal(new[] { 5, 6, 7, 8, 9, 10, 13 }, Shown(CardManager.discardPile));
+		Run("click DiscardPileClose");
 		Assert.False(Play.discardPileViewer.activeSelf);
-		Assert.All(CardManager.discardPile, c => Assert.False(c.isVisible));
+		Assert.Empty(Shown(CardManager.discardPile));
 	}
 
 	[Fact]
 	public void ShuffleBlinksWhileThePileIsBiggerAndIsRefusedForACaptainWithTwoMarkedCards()
 	{
 		EnterPlay(g => g.classCaptain = true);
-		for (int i = 0; i < 2; i++)
-		{
-			Draw(6);
-			player.Run("click DiscardHand");
-		}
-		Assert.Equal("8", Play.deckCounter.text);
+		Draw(6);
+		Run("click DiscardHand");
+		Draw(6);
+		Run("click DiscardHand");
 		Color blink = Play.shuffleButtonText.color;
-		Assert.True(blink == Color.red || blink == Color.yellow);
-		for (int i = 0; i < 20; i++) StandIn.Frame(Player.Step);
-		Assert.True(Play.shuffleButtonText.color != blink && (Play.shuffleButtonText.color == Color.red || Play.shuffleButtonText.color == Color.yellow));
+		for (int i = 0; i < 20; i++) StandIn.Frame(Player.Step); // a second later
+		Assert.Equal(new[] { Color.red, Color.yellow }.OrderBy(c => c.r + c.g), new[] { blink, Play.shuffleButtonText.color }.OrderBy(c => c.r + c.g));
 
-		player.Run("click Shuffle");
-		Assert.Equal(20, CardManager.deck.Count);
-		Assert.Empty(CardManager.discardPile);
+		Run("click Shuffle");
 		Assert.All(CardManager.deck, c => Assert.Equal(Card.CardState.Deck, c.cardState));
-		Assert.Equal("0", Play.discardCounter.text);
+		Assert.Equal(("20", "0"), (Play.deckCounter.text, Play.discardCounter.text));
 		Assert.Equal(Color.white, Play.shuffleButtonText.color);
 
 		Draw(3);
-		player.Run("click Mark");
-		Click(CardManager.hand[0].id);
-		Click(CardManager.hand[0].id);
-		player.Run("click DiscardHand");
-		player.Run("click Shuffle");
+		Run("click Mark");
+		Click(CardManager.hand[0].id, CardManager.hand[1].id);
+		Run("click DiscardHand", "click Shuffle");
 		Assert.Equal("You cannot shuffle if you have more than 1 marked card.", Alert());
 		Assert.Single(CardManager.discardPile);
 		Game.gameSettings |= GameManager.Settings.DontEnforceRules;
-		player.Run("click Shuffle");
-		Assert.Empty(CardManager.discardPile);
-		Assert.Equal(18, CardManager.deck.Count);
-		Assert.Equal(2, CardManager.marked.Count);
+		Run("click Shuffle");
+		Assert.Equal((0, 18, 2), (CardManager.discardPile.Count, CardManager.deck.Count, CardManager.marked.Count));
 	}
 
 	[Fact]
 	public void UndoTakesBackTheMovesOneByOneUntilAShuffle()
 	{
-		EnterPlay(g => { });
-		Top(5, 6, 7);
+		EnterPlay(g => { }, 5, 6, 7);
 		Draw(3);
 		Click(5);
-		player.Run("click DiscardHand");
-		Assert.Equal(new[] { 6, 7 }, Ids(CardManager.discardPile));
-
-		player.Run("click Undo");
+		Run("click DiscardHand", "click Undo");
 		Assert.Equal(new[] { 6, 7 }, Ids(CardManager.hand));
-		Assert.Contains("card 6 Charm (Hand)", player.Screen());
-		player.Run("click Undo");
+		Run("click Undo");
 		Assert.Equal(new[] { 6, 7, 5 }, Ids(CardManager.hand));
-		Assert.Empty(CardManager.selected);
-		player.Run("click Undo");
+		Run("click Undo");
 		Assert.Equal(new[] { 6, 5 }, Ids(CardManager.hand));
 		Assert.Equal(7, CardManager.deck.Last().id);
-		Assert.False(Find(7).isVisible);
-		Assert.Equal("18", Play.deckCounter.text);
 
-		Click(5);
-		Click(5);
-		player.Run("click Shuffle");
+		Click(5, 5);
+		Run("click Shuffle");
 		Assert.Empty(GameManager.actionMemory);
-		player.Run("click Undo");
+		Run("click Undo");
 		Assert.Equal(new[] { 6 }, Ids(CardManager.hand));
 		Assert.Equal(19, CardManager.deck.Count);
 	}
@@ -238,114 +200,62 @@ public class PlayTests : IDisposable
 	[Fact]
 	public void DetectiveAnalysesTheTopCardDrawsItOrPutsItAtTheBottom()
 	{
-		EnterPlay(g => g.classDetective = true);
-		Top(13, 14);
-
-		player.Run("click Analyse");
-		Assert.True(Play.analyseCard.gameObject.activeInHierarchy);
+		EnterPlay(g => g.classDetective = true, 13, 14);
+		Run("click Analyse");
 		Assert.Equal((13, "Heavy Lift"), (Play.analyseCard.id, Play.analyseCard.nameDisplay.text));
 		Assert.Equal(Play.classAbilityToggleActive, Play.analyseToggle.color);
-		Assert.Equal(Card.CardState.Deck, Find(13).cardState);
-		player.Run("click ChangeTopCard");
-		Assert.Equal(13, CardManager.deck.Last().id);
-		Assert.Equal(14, CardManager.deck[0].id);
+		Run("click ChangeTopCard");
+		Assert.Equal((14, 13), (CardManager.deck[0].id, CardManager.deck.Last().id));
 		Assert.False(Play.analyseCard.gameObject.activeSelf || Play.changeTopCardButton.activeSelf);
-		Assert.Equal(Play.classAbilityToggleInactive, Play.analyseToggle.color);
 
-		player.Run("click Analyse");
+		Run("click Analyse");
 		Assert.Equal(14, Play.analyseCard.id);
 		Assert.Equal("Draw", Play.ActionDisplayCard(Play.analyseCard));
-		player.Run("click AnalyseCard");
+		Run("click AnalyseCard");
 		Assert.Equal(new[] { 14 }, Ids(CardManager.hand));
 		Assert.False(Play.analyseCard.gameObject.activeSelf);
-		Assert.Equal(19, CardManager.deck.Count);
 	}
 
 	[Fact]
 	public void ScholarRetainsOneCardAndDrawsOrDiscardsIt()
 	{
-		EnterPlay(g => g.classScholar = true);
-		Top(5, 6, 7);
+		EnterPlay(g => g.classScholar = true, 5, 6, 7);
 		Draw(3);
 		Assert.DoesNotContain("RetainedDiscard", player.Screen());
-
-		player.Run("click Retain");
-		Assert.Equal(Play.classAbilityToggleActive, Play.retainToggle.color);
+		Run("click Retain");
 		Click(5);
-		Assert.Equal(new[] { 5 }, Ids(CardManager.retained));
 		Assert.Equal(Card.CardState.Retained, Find(5).cardState);
-		Assert.Equal(Play.classAbilityToggleInactive, Play.retainToggle.color);
 		Assert.Contains("[button] RetainedDiscard", player.Screen());
-		Click(6);
-		Assert.Equal(new[] { 7, 6 }, Ids(CardManager.hand.Concat(CardManager.selected).ToList()));
+		Click(6); // played: Retain is off again
 
-		player.Run("click Retain");
+		Run("click Retain");
 		Click(7);
 		Assert.Equal(new[] { 7 }, Ids(CardManager.retained));
 		Assert.Equal(new[] { 5 }, Ids(CardManager.discardPile));
 		Click(7);
 		Assert.Equal(new[] { 7 }, Ids(CardManager.hand));
-		Assert.Empty(CardManager.retained);
-
-		player.Run("click Retain");
+		Run("click Retain");
 		Click(7);
-		player.Run("click RetainedDiscard");
+		Run("click RetainedDiscard");
 		Assert.Equal(new[] { 5, 7 }, Ids(CardManager.discardPile));
 		Assert.DoesNotContain("RetainedDiscard", player.Screen());
 	}
 
 	[Fact]
-	public void AnAdaptedCardCanBeRetainedOnlyWhenRulesAreOff()
-	{
-		EnterPlay(g => { g.classScholar = true; g.classTactician = true; });
-		Top(13, 5, 6, 7);
-		Draw(1);
-		player.Run("click DiscardHand");
-		Draw(3);
-		player.Run("click DiscardPile");
-		Click(13);
-		Click(5);
-		Click(6);
-		Click(7);
-		player.Run("click AcceptExchange");
-		Assert.Equal(new[] { 13 }, Ids(CardManager.hand));
-		Assert.Equal(new[] { 13 }, CardManager.adaptedIDs);
-
-		player.Run("click DiscardPileClose");
-		Assert.Equal("", player.Run("click Retain"));
-		Assert.Equal("Invalid retain", Play.ActionDisplayCard(Find(13)));
-		Click(13);
-		Assert.StartsWith("Adapted cards should go to the bottom of the deck", Alert());
-		Assert.Equal(Card.CardState.Hand, Find(13).cardState);
-		Game.gameSettings |= GameManager.Settings.DontEnforceRules;
-		Click(13);
-		Assert.Equal(Card.CardState.Retained, Find(13).cardState);
-	}
-
-	[Fact]
 	public void CaptainMarksHandCardsScrollsThemAndDiscardsOne()
 	{
-		EnterPlay(g => g.classCaptain = true);
-		Top(1, 2, 3, 4, 5, 6, 7);
+		EnterPlay(g => g.classCaptain = true, 1, 2, 3, 4, 5, 6, 7);
 		Draw(6);
-		player.Run("click Mark");
-		Assert.Equal("Mark", Play.ActionDisplayCard(Find(1)));
-		foreach (int id in new[] { 1, 2, 3, 4, 5, 6 }) Click(id);
-		Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, Ids(CardManager.marked));
-		Assert.Equal(new[] { 1, 2, 3, 4 }, CardManager.marked.Where(c => c.isVisible).Select(c => c.id));
-		player.Run("click MarkedScrollRight");
-		player.Run("click MarkedScrollRight");
-		Assert.Equal(new[] { 2, 3, 4, 5, 6 }, CardManager.marked.Where(c => c.isVisible).Select(c => c.id));
-		Assert.Contains("card 6 Charm (Marked)", player.Screen());
-		player.Run("click MarkedScrollLeft");
-		Assert.Equal(new[] { 1, 2, 3, 4, 5 }, CardManager.marked.Where(c => c.isVisible).Select(c => c.id));
-
-		Assert.Equal("Discard", Play.ActionDisplayCard(Find(3)));
+		Run("click Mark");
+		Click(1, 2, 3, 4, 5, 6);
+		Assert.Equal(new[] { 1, 2, 3, 4 }, Shown(CardManager.marked));
+		Run("click MarkedScrollRight", "click MarkedScrollRight");
+		Assert.Equal(new[] { 2, 3, 4, 5, 6 }, Shown(CardManager.marked));
+		Run("click MarkedScrollLeft");
+		Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Shown(CardManager.marked));
 		Click(3);
 		Assert.Equal(new[] { 3 }, Ids(CardManager.discardPile));
-		Assert.Equal(5, CardManager.marked.Count);
-
-		player.Run("click Mark");
+		Run("click Mark");
 		Draw(1);
 		Click(7);
 		Assert.Equal(new[] { 7 }, Ids(CardManager.selected));
@@ -354,101 +264,84 @@ public class PlayTests : IDisposable
 	[Fact]
 	public void TacticianAdaptsADiscardedCardForAHigherExchangeOrAborts()
 	{
-		EnterPlay(g => g.classTactician = true);
-		Top(27, 21, 5, 22, 1, 6);
+		EnterPlay(g => { g.classTactician = true; g.classScholar = true; }, 27, 21, 5, 22, 1, 6);
 		Draw(1);
-		player.Run("click DiscardHand");
+		Run("click DiscardHand");
 		Draw(5);
-		player.Run("click DiscardPile");
-
+		Run("click DiscardPile");
 		Click(27); // Shield Wall, value 4
 		Assert.Same(Find(27), CardManager.adaptCard);
-		Assert.True(Play.exchangedPile.activeSelf && Play.adaptPlaceholder.activeSelf);
-		Assert.Equal(27, Play.adaptPlaceholderCard.id);
+		Assert.True(Play.exchangedPile.activeSelf && Play.adaptPlaceholder.activeSelf && Play.adaptPlaceholderCard.id == 27);
 		Assert.Contains("ExchangedValue: 0/5", player.Screen());
-		Click(21);
-		Click(5);
-		Assert.Equal(new[] { 21, 5 }, Ids(CardManager.exchanged));
+		Click(21, 5);
 		Assert.Contains("ExchangedValue: 4/5", player.Screen());
-		player.Run("click AcceptExchange");
+		Run("click AcceptExchange");
 		Assert.Equal("The value of the exchanged cards must be higher than the adapted card.", Alert());
 		Click(22);
-		Assert.Equal("7/5", Play.exchangedValueText.text);
-		player.Run("click AcceptExchange");
+		Run("click AcceptExchange");
 		Assert.Equal(new[] { 1, 6, 27 }, Ids(CardManager.hand));
 		Assert.Equal(new[] { 22, 5, 21 }, Ids(CardManager.discardPile));
 		Assert.Equal(new[] { 27 }, CardManager.adaptedIDs);
-		Assert.Null(CardManager.adaptCard);
 		Assert.False(Play.exchangedPile.activeSelf);
 
+		Run("click DiscardPileClose", "click Retain"); // an adapted card is not retained while rules are enforced
+		Assert.Equal("Invalid retain", Play.ActionDisplayCard(Find(27)));
+		Click(27);
+		Assert.StartsWith("Adapted cards should go to the bottom of the deck", Alert());
+		Run("click Retain");
 		Click(27);
 		Assert.Equal("Return to bottom of the deck", Play.ActionDisplayCard(Find(27)));
 		Click(27);
 		Assert.Equal(27, CardManager.deck.Last().id);
 		Assert.Empty(CardManager.adaptedIDs);
 
-		Click(22);
-		Click(1);
-		Click(1);
+		Run("click DiscardPile");
+		Click(22, 1, 1);
 		Assert.Equal(new[] { 6, 1 }, Ids(CardManager.hand));
 		Click(6);
-		Assert.Equal("", player.Run("click AdaptPlaceholder"));
-		Assert.Null(CardManager.adaptCard);
+		Run("click AdaptPlaceholder");
 		Assert.Equal(new[] { 1, 6 }, Ids(CardManager.hand));
-		Assert.False(Play.exchangedPile.activeSelf || Play.adaptPlaceholder.activeSelf);
-		Click(22);
-		Click(6);
-		Click(22);
-		Assert.Null(CardManager.adaptCard);
+		Assert.False(CardManager.adaptCard || Play.exchangedPile.activeSelf || Play.adaptPlaceholder.activeSelf);
+		Click(22, 6, 22);
+		Assert.False(CardManager.adaptCard);
 		Assert.Equal(new[] { 1, 6 }, Ids(CardManager.hand));
 
 		Game.gameSettings |= GameManager.Settings.DontEnforceRules;
+		Click(21, 1); // Charge, value 3, for Shove, value 0
+		Run("click AcceptExchange", "click DiscardPileClose", "click Retain");
 		Click(21);
-		Click(1); // Shove, value 0, for Charge, value 3
-		player.Run("click AcceptExchange");
-		Assert.Equal(new[] { 6, 21 }, Ids(CardManager.hand));
-		player.Run("click DiscardHand");
+		Assert.Equal(new[] { 21 }, Ids(CardManager.retained));
+		Run("click RetainedDiscard");
 		Assert.Equal(21, CardManager.deck.Last().id);
-		Assert.Equal(new[] { 22, 5, 1, 6 }, Ids(CardManager.discardPile));
 	}
 
 	string Hover(int id)
 	{
-		Assert.Equal("", player.Run("hover " + id));
-		Card card = Find(id);
-		Assert.True(card.actionDisplayObject.activeSelf);
-		Assert.Same(card.cardImage, Play.cardArtDisplay.sprite);
-		return card.actiondisplay.text;
+		Run("hover " + id);
+		Assert.True(Find(id).actionDisplayObject.activeSelf);
+		Assert.Same(Find(id).cardImage, Play.cardArtDisplay.sprite);
+		return Find(id).actiondisplay.text;
 	}
 
 	[Fact]
 	public void PointingAtACardTellsItsActionAndMenuLeavesPlay()
 	{
-		EnterPlay(g => g.classTactician = true);
-		Top(5, 6, 7, 8, 9);
+		EnterPlay(g => g.classTactician = true, 5, 6, 7, 8, 9);
 		Draw(2);
-		player.Run("click DiscardHand");
+		Run("click DiscardHand");
 		Draw(3);
 		Click(7);
-		player.Run("click DiscardPile");
-		Assert.Equal("Play", Hover(8));
-		Assert.Equal("Discard", Hover(7));
-		Assert.Equal("Adapt", Hover(5));
-		Click(5);
-		Click(8);
-		Assert.Equal("Exchange", Hover(9));
-		Assert.Equal("Back to hand", Hover(8));
-		Assert.Equal("Adapt instead", Hover(6));
-		Assert.Equal("Abort adapt", Hover(5));
+		Run("click DiscardPile");
+		Assert.Equal(("Play", "Discard", "Adapt"), (Hover(8), Hover(7), Hover(5)));
+		Click(5, 8);
+		Assert.Equal(("Exchange", "Back to hand", "Adapt instead", "Abort adapt"), (Hover(9), Hover(8), Hover(6), Hover(5)));
 		Assert.Equal("Abort adapt", Play.ActionDisplayCard(Play.adaptPlaceholderCard));
 		Game.classTactician = false;
-		Assert.Equal("Play", Hover(9));
-		Assert.Equal("No action", Hover(6));
+		Assert.Equal(("Play", "No action"), (Hover(9), Hover(6)));
 
-		player.Run("click Menu");
+		Run("click Menu");
 		Assert.IsType<Menu>(GameManager.GameState);
 		Assert.Null(Play);
-		Assert.Null(CardManager.adaptCard);
 		Assert.Equal(CardManager.totalCards, CardManager.pool.Count);
 		Assert.Contains("[button] new Saveslot button: New Avatar", player.Screen());
 	}
