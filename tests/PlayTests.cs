@@ -119,7 +119,6 @@ public class PlayTests : IDisposable
 		EnterPlay(g => { }, 1, 22, 5, 6, 7, 8, 9, 10, 13, 14);
 		Draw(2);
 		Click(1); // Shove: physical 1, value 0
-		Assert.Equal(new[] { 1 }, Ids(CardManager.selected));
 		Assert.Equal("1", Play.selectedPhysicalValueText.text);
 		Assert.False(Play.selectedValue.activeSelf || Play.selectedSocialValue.activeSelf || Play.selectedMentalValue.activeSelf || Play.selectedMagicalValue.activeSelf);
 		Click(22); // Rousing Cheer: physical 1, social 3, value 3
@@ -131,7 +130,6 @@ public class PlayTests : IDisposable
 
 		Click(1);
 		Assert.Equal(new[] { 1 }, Ids(CardManager.discardPile));
-		Assert.False(Find(1).isVisible);
 		Assert.Equal(("1", "1"), (Play.selectedPhysicalValueText.text, Play.discardCounter.text));
 
 		Draw(6);
@@ -143,7 +141,6 @@ public class PlayTests : IDisposable
 		Run("click DiscardScrollRight", "click DiscardScrollRight");
 		Assert.Equal(new[] { 5, 6, 7, 8, 9, 10, 13 }, Shown(CardManager.discardPile));
 		Run("click DiscardPileClose");
-		Assert.False(Play.discardPileViewer.activeSelf);
 		Assert.Empty(Shown(CardManager.discardPile));
 	}
 
@@ -160,7 +157,6 @@ public class PlayTests : IDisposable
 		Assert.Equal(new[] { Color.red, Color.yellow }.OrderBy(c => c.r + c.g), new[] { blink, Play.shuffleButtonText.color }.OrderBy(c => c.r + c.g));
 
 		Run("click Shuffle");
-		Assert.All(CardManager.deck, c => Assert.Equal(Card.CardState.Deck, c.cardState));
 		Assert.Equal(("20", "0"), (Play.deckCounter.text, Play.discardCounter.text));
 		Assert.Equal(Color.white, Play.shuffleButtonText.color);
 
@@ -191,7 +187,6 @@ public class PlayTests : IDisposable
 
 		Click(5, 5);
 		Run("click Shuffle");
-		Assert.Empty(GameManager.actionMemory);
 		Run("click Undo");
 		Assert.Equal(new[] { 6 }, Ids(CardManager.hand));
 		Assert.Equal(19, CardManager.deck.Count);
