@@ -16,6 +16,7 @@ public static class MainScene
 	{
 		["Menu"] = MenuScene.Build,
 		["Talentpicker"] = TalentpickerScene.Build,
+		["Play"] = PlayScene.Build,
 	};
 
 	public static void RegisterScenes()
