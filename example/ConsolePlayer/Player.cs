@@ -21,6 +21,8 @@ public class Player
 	public const float Step = 0.05f;
 	/// <summary>Most frames one Settle runs.</summary>
 	public const int MaxFrames = 3000;
+	/// <summary>Fewest frames one Settle runs: a user's next click comes no sooner (a card ignores a click within 10 frames of the last).</summary>
+	public const int MinFrames = 12;
 
 	public const string Commands = "click NAME, card ID, hover ID, talent ID, type NAME TEXT, call Component.Method [ARG], screen W H, quit";
 
@@ -98,7 +100,7 @@ public class Player
 	{
 		int frames = 0, quiet = 0;
 		string layout = CardLayout();
-		while (frames < MaxFrames && !StandIn.QuitRequested && quiet < 2)
+		while (frames < MaxFrames && !StandIn.QuitRequested && (quiet < 2 || frames < MinFrames))
 		{
 			StandIn.Frame(Step);
 			frames++;
@@ -124,7 +126,8 @@ public class Player
 	static IEnumerable<Card> AllCards()
 	{
 		var gm = Game;
-		return gm != null && gm.cards ? gm.cards.GetComponentsInChildren<Card>(true) : new Card[0];
+		var cards = gm != null && gm.cards ? gm.cards.GetComponentsInChildren<Card>(true) : new Card[0];
+		return cards.Concat(ScreenRoots().SelectMany(r => r.GetComponentsInChildren<Card>(true)));
 	}
 
 	static string CardLayout()
@@ -346,7 +349,9 @@ public class Player
 		var cards = AllCards().Where(c => c.gameObject.activeInHierarchy && c.isVisible)
 			.OrderBy(c => c.cardState).ThenBy(c => order.Select(l => l.IndexOf(c)).FirstOrDefault(i => i >= 0)).ToList();
 		if (cards.Count > 0) sb.AppendLine("Cards:");
-		foreach (var c in cards) sb.Append("  card ").Append(c.id).Append(' ').Append(c.cardName).Append(" (").Append(c.cardState).AppendLine(")");
+		foreach (var c in cards)
+			sb.Append("  card ").Append(c.id).Append(' ').Append(c.cardName).Append(" (").Append(c.transform.IsChildOf(gm.cards.transform) ? c.cardState.ToString() : c.name).AppendLine(")");
+		if (hovered && hovered.isVisible && hovered.actionDisplayObject.activeInHierarchy) sb.Append("Pointing at card ").Append(hovered.id).Append(": ").AppendLine(hovered.actiondisplay.text);
 
 		var talents = ShownTalents().ToList();
 		if (talents.Count > 0) sb.AppendLine("Talents:");
