@@ -15,6 +15,7 @@ public static class MainScene
 	public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>
 	{
 		["Menu"] = MenuScene.Build,
+		["Deckbuilder"] = DeckbuilderScene.Build,
 	};
 
 	public static void RegisterScenes()
