@@ -219,7 +219,7 @@ public class Card : MonoBehaviour, IComparable<Card>, IPointerEnterHandler, IPoi
                     physicalGems[i].SetActive(true);
                 }
             }
-            statistics |= CardStatistic.Physical;
+            if (physical > 0) statistics |= CardStatistic.Physical;
         }
 
         if (socialGems.Length > 0)
@@ -235,7 +235,7 @@ public class Card : MonoBehaviour, IComparable<Card>, IPointerEnterHandler, IPoi
                     socialGems[i].SetActive(true);
                 }
             }
-            statistics |= CardStatistic.Social;
+            if (social > 0) statistics |= CardStatistic.Social;
         }
 
         if (mentalGems.Length > 0)
@@ -251,7 +251,7 @@ public class Card : MonoBehaviour, IComparable<Card>, IPointerEnterHandler, IPoi
                     mentalGems[i].SetActive(true);
                 }
             }
-            statistics |= CardStatistic.Mental;
+            if (mental > 0) statistics |= CardStatistic.Mental;
         }
 
         if (magicalGems.Length > 0)
@@ -267,7 +267,7 @@ public class Card : MonoBehaviour, IComparable<Card>, IPointerEnterHandler, IPoi
                     magicalGems[i].SetActive(true);
                 }
             }
-            statistics |= CardStatistic.Magical;
+            if (magical > 0) statistics |= CardStatistic.Magical;
         }
 
         //Value
