@@ -27,6 +27,11 @@ public class DeckbuilderTests : IDisposable
 		avatar?.Invoke();
 		foreach (int id in deck ?? Game.defaultDeck.text.Split(',').Select(int.Parse))
 			CardManager.SendCardToZone(CardManager.pool.Single(c => c.id == id), CardManager.deck);
+		Enter();
+	}
+
+	void Enter()
+	{
 		GameManager.GameState.Exit();
 		Singleton<ScenesManager>.Instance.LoadScene(ScenesManager.SceneTypes.Deckbuilder);
 		player.Settle();
@@ -186,5 +191,122 @@ public class DeckbuilderTests : IDisposable
 		Assert.Equal(Ids(CardManager.pool.Where(passes).OrderBy(c => c.id).ToList()), Ids(CardManager.filteredPool));
 		Assert.NotEmpty(CardManager.filteredPool);
 		Assert.All(CardManager.pool.Where(c => !passes(c)), c => Assert.False(c.isVisible));
+	}
+
+	static string Alert => Game.alertWindow.activeSelf ? Game.alertWindowText.text : "";
+
+	[Fact]
+	public void GenerateBuildsAFullDeckAutofillKeepsTheCardsAndBothRefuseWhatCannotFit()
+	{
+		Open(new int[0], () =>
+		{
+			Game.avatarTalents.AddRange(Game.allTalents.Where(t => t.id == 10 || t.id == 30));
+			Game.RecalculateDeckValues();
+		});
+		Assert.Equal("Generate deck", Builder.generateDeckText.text);
+		player.Run("click GenerateDeck");
+		Assert.StartsWith("Would you like to generate a recommended deck?", Alert);
+		Assert.Contains("[button] AlertConfirm: Generate deck", player.Screen());
+		player.Run("click AlertConfirm");
+		Assert.Equal("", Alert);
+		AssertFullDeck(36, 2);
+
+		Open(new[] { 1, 2, 3, 5 });
+		Assert.Equal("Autofill deck", Builder.generateDeckText.text);
+		player.Run("click GenerateDeck");
+		Assert.StartsWith("Would you like to fill out your deck with recommended cards?", Alert);
+		player.Run("click AlertCancel");
+		Assert.Equal(new[] { 1, 2, 3, 5 }, Ids(CardManager.deck));
+		player.Run("click GenerateDeck");
+		player.Run("click AlertConfirm");
+		Assert.Subset(Ids(CardManager.deck).ToHashSet(), new HashSet<int> { 1, 2, 3, 5 });
+		AssertFullDeck(35, 1);
+
+		Open(new[] { 27, 28, 31, 32, 33, 34, 35, 36 }); // 41 over 35
+		player.Run("click GenerateDeck");
+		Assert.Equal("Your deck value already exceeds your maximum.", Alert);
+		player.Run("click AlertBack");
+		player.Run("card 27");
+		player.Run("card 28"); // 33 in six cards: the other fourteen cost at least 10
+		player.Run("click GenerateDeck");
+		Assert.StartsWith("Based on the cards already in your deck, it is not possible to auto-fill", Alert);
+		player.Run("click AlertBack");
+		Game.gameSettings |= GameManager.Settings.DontEnforceRules;
+		player.Run("click GenerateDeck");
+		Assert.StartsWith("Would you like to fill out your deck", Alert);
+	}
+
+	void AssertFullDeck(int limit, int bosses)
+	{
+		Assert.Equal(20, CardManager.deck.Count);
+		Assert.Equal(bosses, CardManager.deck.Count(c => c.isBossCard));
+		Assert.InRange(CardManager.deck.Sum(c => c.value), limit - 2, limit);
+		Assert.Equal(Ids(CardManager.deck).OrderBy(i => i), Ids(CardManager.deck));
+		Assert.Equal("20/20", Builder.deckCountText.text);
+		Assert.Equal(Builder.deckCountGood, Builder.deckValueText.color);
+	}
+
+	[Fact]
+	public void PlayIsRefusedWithEveryAlertThatAppliesUnlessRulesAreNotEnforced()
+	{
+		Open(new int[0]);
+		player.Run("click Play");
+		Assert.Equal("You cannot enter play mode without cards in your deck.", Alert);
+		Game.gameSettings |= GameManager.Settings.DontEnforceRules;
+		player.Run("click AlertBack");
+		player.Run("click Play");
+		Assert.Equal("You cannot enter play mode without cards in your deck.", Alert);
+
+		Open(new[] { 31, 32, 33, 34, 35, 36, 38, 39 });
+		player.Run("click Play");
+		Assert.Equal("You have less than 20 cards.\r\nThe deckvalue exceeds your limit.\r\nYou have too many boss cards.", Alert);
+		Assert.Equal(ScenesManager.SceneTypes.Deckbuilder, Singleton<ScenesManager>.Instance.currentScene);
+		player.Run("click AlertBack");
+		Game.gameSettings |= GameManager.Settings.DontEnforceRules;
+		player.Run("click Play");
+		Assert.Equal("", Alert);
+		Assert.Equal(ScenesManager.SceneTypes.Play, Singleton<ScenesManager>.Instance.currentScene);
+	}
+
+	[Fact]
+	public void ClassTogglesAndNameChangeTheAvatarAndLeavingSaves()
+	{
+		Open(null, () =>
+		{
+			Game.classDetective = true;
+			Game.avatarName = "Old Name";
+		});
+		var db = Builder;
+		Assert.Contains("[input] AvatarName: Old Name", player.Screen());
+		Assert.False(db.visibleClassToggles.activeSelf);
+		Assert.DoesNotContain("[toggle] Captain", player.Screen());
+		player.Run("click ClassTogglesSwitch");
+		Assert.True(db.visibleClassToggles.activeSelf);
+		Assert.False(db.hiddenClassToggles.activeSelf);
+		Assert.Contains("[toggle] Detective: on", player.Screen());
+		Assert.Contains("[toggle] Captain: off", player.Screen());
+
+		player.Run("click Captain");
+		player.Run("click Detective");
+		player.Run("click Adventurer");
+		Assert.True(Game.classCaptain && Game.classAdventurer);
+		Assert.False(Game.classDetective || Game.classAthlete || Game.classScholar || Game.classTactician || Game.classDiplomat);
+		player.Run("type AvatarName Zora");
+		Assert.Equal("Zora", Game.avatarName);
+
+		player.Run("click Menu");
+		Assert.IsType<Menu>(GameManager.GameState);
+		string save = PlayerPrefs.GetString("saveslot1data", "");
+		Assert.Contains("Zora", save);
+		Assert.Contains("Captain", save);
+		Assert.Contains("[button] Saveslot 1", player.Screen());
+
+		Enter();
+		Assert.Equal("Zora", Builder.avatarNameField.text);
+		Assert.True(Builder.classToggles[0].isOn && Builder.classToggles[4].isOn && !Builder.classToggles[1].isOn);
+		player.Run("type AvatarName Zora Two");
+		player.Run("click Talents");
+		Assert.Equal(ScenesManager.SceneTypes.Talentpicker, Singleton<ScenesManager>.Instance.currentScene);
+		Assert.Contains("Zora Two", PlayerPrefs.GetString("saveslot1data", ""));
 	}
 }
