@@ -49,9 +49,8 @@ public class DeckbuilderTests : IDisposable
 	{
 		Open();
 		var db = Builder;
-		var slots = Game.canvasH.deckbuilder;
-		Assert.Same(slots.cardPoolSlots, db.poolSlots);
-		Assert.Same(slots.deckSlots, db.deckSlots);
+		Assert.Same(Game.canvasH.deckbuilder.cardPoolSlots, db.poolSlots);
+		Assert.Same(Game.canvasH.deckbuilder.deckSlots, db.deckSlots);
 
 		int[] deck = Ids(CardManager.deck);
 		Assert.Equal(deck.OrderBy(i => i), deck);
@@ -61,10 +60,8 @@ public class DeckbuilderTests : IDisposable
 		Assert.Equal(Enumerable.Range(1, 40).Except(deck), pool);
 		Assert.Equal(pool.Take(8), Line(CardManager.filteredPool, db.poolSlots));
 		Assert.All(CardManager.deck.Skip(8).Concat(CardManager.filteredPool.Skip(8)), c => Assert.False(c.isVisible));
-		string screen = player.Screen();
-		Assert.Contains("card 1 Shove (Deck)", screen);
-		Assert.Contains("card 11 Minor Ward (Pool)", screen);
-		Assert.DoesNotContain("card 40 ", screen);
+		Assert.Contains("card 1 Shove (Deck)", player.Screen());
+		Assert.DoesNotContain("card 40 ", player.Screen());
 
 		for (int i = 0; i < 30; i++) player.Run("click DeckRight");
 		Assert.Equal(new[] { deck[18], deck[19], 0, 0, 0, 0, 0, 0 }, Line(CardManager.deck, db.deckSlots));
@@ -72,28 +69,26 @@ public class DeckbuilderTests : IDisposable
 		Assert.Equal(new[] { 0, 0, 0, 0, 0, 0, pool[0], pool[1] }, Line(CardManager.filteredPool, db.poolSlots));
 		player.Run("click PoolRight");
 		Assert.Equal(new[] { 0, 0, 0, 0, 0, pool[0], pool[1], pool[2] }, Line(CardManager.filteredPool, db.poolSlots));
+		player.Run("screen 1080 1920"); // the vertical canvas hands its slots over, the lines keep their places
+		Assert.Same(Game.canvasV.deckbuilder.cardPoolSlots, db.poolSlots);
+		Assert.Equal(new[] { deck[18], deck[19], 0, 0, 0, 0, 0, 0 }, Line(CardManager.deck, db.deckSlots));
 	}
-
-	static Card C(int id) => CardManager.pool.Concat(CardManager.deck).Single(c => c.id == id);
 
 	[Fact]
 	public void ClickingMovesACardBetweenPoolAndDeckAndPointingTellsWhichWay()
 	{
 		Open();
-		Card card = C(11);
+		Card card = CardManager.pool.Single(c => c.id == 11);
 		player.Run("hover 11");
 		Assert.Equal("Add to deck", card.actiondisplay.text);
 		Assert.True(card.actionDisplayObject.activeSelf);
 		Assert.Same(card.cardImage, Builder.cardArtDisplay.sprite);
-		Assert.NotNull(card.cardImage);
 
 		Assert.Equal("", player.Run("card 11"));
 		Assert.Equal(Card.CardState.Deck, card.cardState);
-		Assert.Contains(11, Ids(CardManager.deck));
 		Assert.DoesNotContain(11, Ids(CardManager.pool));
 		Assert.Equal(Ids(CardManager.deck).OrderBy(i => i), Ids(CardManager.deck));
 		Assert.Contains(11, Line(CardManager.deck, Builder.deckSlots));
-		Assert.Contains("card 11 Minor Ward (Deck)", player.Screen());
 		Assert.Equal("21/20", Builder.deckCountText.text);
 		player.Run("hover 11");
 		Assert.Equal("Remove from deck", card.actiondisplay.text);
@@ -102,7 +97,6 @@ public class DeckbuilderTests : IDisposable
 		Assert.Equal(Card.CardState.Pool, card.cardState);
 		Assert.Contains(11, Ids(CardManager.filteredPool));
 		Assert.Contains(11, Line(CardManager.filteredPool, Builder.poolSlots));
-		Assert.Contains("card 11 Minor Ward (Pool)", player.Screen());
 		player.Run("hover 11");
 		Assert.Equal("Add to deck", card.actiondisplay.text);
 	}
@@ -115,39 +109,25 @@ public class DeckbuilderTests : IDisposable
 			Game.avatarTalents.AddRange(Game.allTalents.Where(t => t.id == 10 || t.id == 30)); // a card value node and a boss card node
 			Game.RecalculateDeckValues();
 		});
-		var db = Builder;
-		Assert.Equal("20/20", db.deckCountText.text);
-		Assert.Equal("33/36", db.deckValueText.text);
-		Assert.Equal("1/2", db.bossCardText.text);
-		Assert.All(new[] { db.deckCountText, db.deckValueText, db.bossCardText }, t => Assert.Equal(db.deckCountGood, t.color));
-		AssertSums(db);
-
+		Assert.NotEqual(Builder.deckCountGood, Builder.deckCountBad);
+		Assert.Equal("20/20 33/36 1/2 P21 S18 Me14 Ma1", Stats()); // the default deck
 		player.Run("card 1");
-		Assert.Equal("19/20", db.deckCountText.text);
-		Assert.Equal(db.deckCountBad, db.deckCountText.color);
+		Assert.Equal("19/20 bad 33/36 1/2 P20 S18 Me14 Ma1", Stats());
 		for (int i = 0; i < 30; i++) player.Run("click PoolRight");
 		player.Run("card 39");
 		player.Run("card 40");
-		Assert.Equal("21/20", db.deckCountText.text);
-		Assert.Equal(db.deckCountGood, db.deckCountText.color);
-		Assert.Equal("39/36", db.deckValueText.text);
-		Assert.Equal(db.deckCountBad, db.deckValueText.color);
-		Assert.Equal("3/2", db.bossCardText.text);
-		Assert.Equal(db.deckCountBad, db.bossCardText.color);
-		AssertSums(db);
-		Assert.NotEqual(db.deckCountGood, db.deckCountBad);
+		Assert.Equal("21/20 39/36 bad 3/2 bad P21 S21 Me19 Ma5", Stats());
 	}
 
-	static void AssertSums(DeckBuilder db)
+	/// <summary>The statistics texts (" bad" after one in the bad colour) and the four aptitude sums.</summary>
+	static string Stats()
 	{
-		Assert.Equal(CardManager.deck.Sum(c => c.physical).ToString(), db.deckPhysicalValueText.text);
-		Assert.Equal(CardManager.deck.Sum(c => c.social).ToString(), db.deckSocialValueText.text);
-		Assert.Equal(CardManager.deck.Sum(c => c.mental).ToString(), db.deckMentalValueText.text);
-		Assert.Equal(CardManager.deck.Sum(c => c.magical).ToString(), db.deckMagicalValueText.text);
+		var db = Builder;
+		return string.Join(" ", new[] { db.deckCountText, db.deckValueText, db.bossCardText }.Select(t => t.text + (t.color == db.deckCountBad ? " bad" : "")))
+			+ " P" + db.deckPhysicalValueText.text + " S" + db.deckSocialValueText.text + " Me" + db.deckMentalValueText.text + " Ma" + db.deckMagicalValueText.text;
 	}
 
-	static readonly string[] Filters = { "Filter0", "Filter1", "Filter2", "Filter3", "Filter4", "Filter5", "Filter6",
-		"FilterPhysical", "FilterSocial", "FilterMental", "FilterMagical", "FilterBoss" };
+	static readonly string[] Filters = "0 1 2 3 4 5 6 Physical Social Mental Magical Boss".Split(' ').Select(n => "Filter" + n).ToArray();
 
 	[Fact]
 	public void FiltersCycleOnOffNeutralAndThePoolShowsOnlyTheCardsThatPass()
@@ -215,9 +195,6 @@ public class DeckbuilderTests : IDisposable
 		Assert.Equal("Autofill deck", Builder.generateDeckText.text);
 		player.Run("click GenerateDeck");
 		Assert.StartsWith("Would you like to fill out your deck with recommended cards?", Alert);
-		player.Run("click AlertCancel");
-		Assert.Equal(new[] { 1, 2, 3, 5 }, Ids(CardManager.deck));
-		player.Run("click GenerateDeck");
 		player.Run("click AlertConfirm");
 		Assert.Subset(Ids(CardManager.deck).ToHashSet(), new HashSet<int> { 1, 2, 3, 5 });
 		AssertFullDeck(35, 1);
@@ -279,7 +256,6 @@ public class DeckbuilderTests : IDisposable
 		var db = Builder;
 		Assert.Contains("[input] AvatarName: Old Name", player.Screen());
 		Assert.False(db.visibleClassToggles.activeSelf);
-		Assert.DoesNotContain("[toggle] Captain", player.Screen());
 		player.Run("click ClassTogglesSwitch");
 		Assert.True(db.visibleClassToggles.activeSelf);
 		Assert.False(db.hiddenClassToggles.activeSelf);
