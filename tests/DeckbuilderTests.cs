@@ -191,12 +191,12 @@ public class DeckbuilderTests : IDisposable
 		Assert.Equal("", Alert);
 		AssertFullDeck(36, 2);
 
-		Open(new[] { 1, 2, 3, 5 });
+		Open(new[] { 23 });
 		Assert.Equal("Autofill deck", Builder.generateDeckText.text);
 		player.Run("click GenerateDeck");
 		Assert.StartsWith("Would you like to fill out your deck with recommended cards?", Alert);
 		player.Run("click AlertConfirm");
-		Assert.Subset(Ids(CardManager.deck).ToHashSet(), new HashSet<int> { 1, 2, 3, 5 });
+		Assert.Contains(23, Ids(CardManager.deck));
 		AssertFullDeck(35, 1);
 
 		Open(new[] { 27, 28, 31, 32, 33, 34, 35, 36 }); // 41 over 35

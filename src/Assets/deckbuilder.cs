@@ -661,7 +661,7 @@ public class DeckBuilder : MonoBehaviour, IState
                             {
                                 randomDeleteIndex = j;
                             }
-                            if (CardManager.deck [randomDeleteIndex].isBossCard && (CardManager.deck [j].isBossCard == false))
+                            if ((CardManager.deck [randomDeleteIndex].isBossCard || protectedCards.Contains (CardManager.deck [randomDeleteIndex])) && (CardManager.deck [j].isBossCard == false))
                             {
                                 randomDeleteIndex = j;
                             }
@@ -697,7 +697,7 @@ public class DeckBuilder : MonoBehaviour, IState
 
                     for (int j = 0; j < CardManager.deck.Count; j++)
                     {
-                        if ((protectedCards.Contains (CardManager.deck [j]) == false) && (CardManager.deck [j].isBossCard == false) && ((CardManager.deck [j].value > CardManager.deck [deleteIndex].value) || CardManager.deck [deleteIndex].isBossCard))
+                        if ((protectedCards.Contains (CardManager.deck [j]) == false) && (CardManager.deck [j].isBossCard == false) && ((CardManager.deck [j].value > CardManager.deck [deleteIndex].value) || CardManager.deck [deleteIndex].isBossCard || protectedCards.Contains (CardManager.deck [deleteIndex])))
                         {
                             deleteIndex = j;
                         }
