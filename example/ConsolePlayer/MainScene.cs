@@ -17,6 +17,7 @@ public static class MainScene
 		["Menu"] = MenuScene.Build,
 		["Talentpicker"] = TalentpickerScene.Build,
 		["Play"] = PlayScene.Build,
+		["Deckbuilder"] = DeckbuilderScene.Build,
 	};
 
 	public static void RegisterScenes()
