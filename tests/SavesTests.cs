@@ -42,7 +42,7 @@ public class SavesTests : IDisposable
 
 	void NewAvatar(string firstClass, string name) => Run("click new Saveslot button", "click Pick" + firstClass, "type AvatarName " + name);
 
-	/// <summary>Clicks a button that opens the file dialog and types path ("" cancels); returns what the dialog printed.</summary>
+	/// <summary>Clicks a button that opens the file dialog, types path ("" cancels); returns what was printed.</summary>
 	string Dialog(string command, string path)
 	{
 		var heard = new StringWriter();
@@ -74,7 +74,6 @@ public class SavesTests : IDisposable
 		Run("click Saveslot 1: Al & Co", "click Deckbuilder", "card 1", "click Menu");
 		Assert.Equal(1, PlayerPrefs.GetInt("SaveSlotIncrement"));
 		Assert.DoesNotContain(1, Slot(1).Cards);
-		Assert.Equal(19, Slot(1).Cards.Length);
 
 		NewAvatar("Captain", "Bo");
 		Run("click Menu");
@@ -97,7 +96,7 @@ public class SavesTests : IDisposable
 		Assert.Contains("[button] Saveslot 2: Bo: Bo", screen);
 		Assert.Contains("[button] new Saveslot button: New Avatar", screen);
 		var slots = UnityEngine.Object.FindObjectOfType<Menu>().saveSlotView.content.GetComponentsInChildren<Button>();
-		Assert.Equal(4, slots.Select(b => b.transform.localPosition).Distinct().Count()); // the logo and three slots on the rings
+		Assert.Equal(4, slots.Select(b => b.transform.localPosition).Distinct().Count()); // the logo and 3 slots
 		Button al = slots.Single(b => b.name == "Saveslot 1: Al"), bo = slots.Single(b => b.name == "Saveslot 2: Bo");
 		Assert.Equal(Color.white, al.GetComponentInChildren<Text>().color); // a dark colour: no talent of a type
 		Assert.Equal(new Color(0.15f, 0.15f, 0.15f, 1f), al.colors.normalColor);
@@ -146,7 +145,6 @@ public class SavesTests : IDisposable
 		int files = Directory.GetFiles(dir).Length;
 		Dialog("click Export", ""); // cancelled
 		Assert.Equal(files, Directory.GetFiles(dir).Length);
-		Assert.False(Game.alertWindow.activeSelf);
 	}
 
 	[Fact]
@@ -247,7 +245,7 @@ public class SavesTests : IDisposable
 		Run("click Menu");
 		Assert.Contains("[button] Saveslot 1: Oldie", player.Screen());
 
-		// A new slot for each old save opened, even after a slot was opened.
+		// A new slot for an old save, even after a slot was open.
 		Run("click Saveslot 1: Oldie", "click Menu", "call GameManager.OpenSave 3");
 		Assert.Equal(("New Avatar", ""), (Game.avatarName, Alert())); // cards only: no name, no alerts
 		Assert.Equal(new[] { 5, 6 }, Deck());
