@@ -6,17 +6,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Issue 6: the deck builder, reached as the game reaches it, with the avatar set in GameManager.</summary>
-public class DeckbuilderTests : IDisposable
+public class DeckbuilderTests : GameTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "fof-deck-" + Guid.NewGuid().ToString("N"));
-	readonly Player player = new Player();
 
-	public void Dispose()
-	{
-		if (Directory.Exists(dir)) Directory.Delete(dir, true);
-	}
-
-	static GameManager Game => Singleton<GameManager>.Instance;
 	static DeckBuilder Builder => UnityEngine.Object.FindObjectOfType<DeckBuilder>();
 
 	/// <summary>Boots, gives the avatar the given deck (the default deck when null) and opens the deck builder.</summary>

@@ -7,10 +7,8 @@ using Xunit;
 using Settings = GameManager.Settings;
 
 /// <summary>Issue 4: the Menu's own jobs (options, delete all saves, exit, the window's canvases, sounds), tried as a new user would.</summary>
-public class MenuTests : IDisposable
+public class MenuTests : GameTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "fof-menu-" + Guid.NewGuid().ToString("N"));
-	readonly Player player = new Player();
 	readonly TextWriter console = Console.Out;
 	readonly StringWriter heard = new StringWriter();
 
@@ -19,13 +17,12 @@ public class MenuTests : IDisposable
 		Console.SetOut(heard);
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
 		Console.SetOut(console);
-		if (Directory.Exists(dir)) Directory.Delete(dir, true);
+		base.Dispose();
 	}
 
-	static GameManager Game => Singleton<GameManager>.Instance;
 	static Menu Menu => UnityEngine.Object.FindObjectOfType<Menu>();
 
 	void Boot(int width = 1920, int height = 1080)

@@ -6,17 +6,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Issue 7: the Play screen, reached as the game reaches it (avatar set, default deck in the deck), tried as a new user would.</summary>
-public class PlayTests : IDisposable
+public class PlayTests : GameTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "fof-play-" + Guid.NewGuid().ToString("N"));
-	readonly Player player = new Player();
 
-	public void Dispose()
-	{
-		if (Directory.Exists(dir)) Directory.Delete(dir, true);
-	}
-
-	static GameManager Game => Singleton<GameManager>.Instance;
 	static Play Play => UnityEngine.Object.FindObjectOfType<Play>();
 	static int[] Ids(IEnumerable<Card> zone) => zone.Select(c => c.id).ToArray();
 	static int[] Shown(List<Card> zone) => Ids(zone.Where(c => c.isVisible));

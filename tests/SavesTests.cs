@@ -7,21 +7,18 @@ using Xunit;
 using PlayerState = SaveController.PlayerState;
 
 /// <summary>Issue 8: saved avatars (save slots, export and import files, old saves, deleting), tried as a new user would.</summary>
-public class SavesTests : IDisposable
+public class SavesTests : GameTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "fof-saves-" + Guid.NewGuid().ToString("N"));
-	readonly Player player = new Player();
 	readonly TextReader input = Console.In;
 	readonly TextWriter console = Console.Out;
 
-	public void Dispose()
+	public override void Dispose()
 	{
 		Console.SetIn(input);
 		Console.SetOut(console);
-		if (Directory.Exists(dir)) Directory.Delete(dir, true);
+		base.Dispose();
 	}
 
-	static GameManager Game => Singleton<GameManager>.Instance;
 	static Talent T(int id) => Game.allTalents.Single(t => t.id == id);
 	static int[] Taken() => Game.avatarTalents.Select(t => t.id).OrderBy(i => i).ToArray();
 	static int[] Deck() => CardManager.deck.Select(c => c.id).OrderBy(i => i).ToArray();

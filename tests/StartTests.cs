@@ -5,17 +5,9 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>Issue 3: the start, tried as a new user would, on an empty data folder and again on the same one.</summary>
-public class StartTests : IDisposable
+public class StartTests : GameTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "fof-start-" + Guid.NewGuid().ToString("N"));
-	readonly Player player = new Player();
 
-	public void Dispose()
-	{
-		if (Directory.Exists(dir)) Directory.Delete(dir, true);
-	}
-
-	static GameManager Game => Singleton<GameManager>.Instance;
 	static Menu Menu => UnityEngine.Object.FindObjectOfType<Menu>();
 
 	[Fact]

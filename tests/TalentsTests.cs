@@ -6,17 +6,9 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>Issue 5: the talent picker, tried as a new user would: a new avatar from the Menu, its first class, its talents and aptitudes.</summary>
-public class TalentsTests : IDisposable
+public class TalentsTests : GameTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "fof-talents-" + Guid.NewGuid().ToString("N"));
-	readonly Player player = new Player();
 
-	public void Dispose()
-	{
-		if (Directory.Exists(dir)) Directory.Delete(dir, true);
-	}
-
-	static GameManager Game => Singleton<GameManager>.Instance;
 	static TalentsPicker Picker => UnityEngine.Object.FindObjectOfType<TalentsPicker>();
 	static Talent T(int id) => Game.allTalents.Single(t => t.id == id);
 	static int[] Taken() => Game.avatarTalents.Select(t => t.id).OrderBy(i => i).ToArray();

@@ -11,11 +11,9 @@ using Xunit;
 
 /// <summary>Issue 9: the data update against the update server stand-in (stubs/UpdateServer), started on a free
 /// loopback port as the user would start it, with FOF_UPDATE_SERVER pointing the game at it.</summary>
-public class UpdateTests : IDisposable
+public class UpdateTests : GameTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "fof-update-" + Guid.NewGuid().ToString("N"));
 	readonly string served = Path.Combine(Path.GetTempPath(), "fof-server-" + Guid.NewGuid().ToString("N"));
-	readonly Player player = new Player();
 	Process server;
 
 	static readonly string ShippedDecks = File.ReadAllText(Path.Combine(MainScene.AssetsFolder, "Decks.csv"));
@@ -28,7 +26,7 @@ public class UpdateTests : IDisposable
 		Directory.CreateDirectory(served);
 	}
 
-	public void Dispose()
+	public override void Dispose()
 	{
 		Environment.SetEnvironmentVariable(UnityWebRequest.UpdateServerVariable, null);
 		if (server != null)
@@ -37,11 +35,10 @@ public class UpdateTests : IDisposable
 			server.WaitForExit();
 			server.Dispose();
 		}
-		foreach (var d in new[] { dir, served })
-			if (Directory.Exists(d)) Directory.Delete(d, true);
+		if (Directory.Exists(served)) Directory.Delete(served, true);
+		base.Dispose();
 	}
 
-	static GameManager Game => Singleton<GameManager>.Instance;
 	static Menu Menu => UnityEngine.Object.FindObjectOfType<Menu>();
 	static string DataFile(string dataDir, string name) => File.ReadAllText(Path.Combine(dataDir, "Data", name));
 
