@@ -34,11 +34,6 @@ public class PlayTests : GameTest
 		return ids;
 	}
 
-	void Run(params string[] commands)
-	{
-		foreach (string command in commands) Assert.Equal("", player.Run(command));
-	}
-
 	/// <summary>Clicks cards as a user does, a moment apart (a card ignores a click right after its last one).</summary>
 	void Click(params int[] ids)
 	{

@@ -19,8 +19,6 @@ public class SavesTests : GameTest
 		base.Dispose();
 	}
 
-	static Talent T(int id) => Game.allTalents.Single(t => t.id == id);
-	static int[] Taken() => Game.avatarTalents.Select(t => t.id).OrderBy(i => i).ToArray();
 	static int[] Deck() => CardManager.deck.Select(c => c.id).OrderBy(i => i).ToArray();
 	static PlayerState Slot(int n) => JsonUtility.FromJson<PlayerState>(PlayerPrefs.GetString("saveslot" + n + "data"));
 	string F(string name) => Path.Combine(dir, name);
@@ -30,11 +28,6 @@ public class SavesTests : GameTest
 	{
 		player.Boot(dir, 1920, 1080);
 		if (Game.alertWindow.activeSelf) Run("click AlertCancel");
-	}
-
-	void Run(params string[] commands)
-	{
-		foreach (var c in commands) Assert.Equal("", player.Run(c));
 	}
 
 	void NewAvatar(string firstClass, string name) => Run("click new Saveslot button", "click Pick" + firstClass, "type AvatarName " + name);

@@ -10,8 +10,6 @@ public class TalentsTests : GameTest
 {
 
 	static TalentsPicker Picker => UnityEngine.Object.FindObjectOfType<TalentsPicker>();
-	static Talent T(int id) => Game.allTalents.Single(t => t.id == id);
-	static int[] Taken() => Game.avatarTalents.Select(t => t.id).OrderBy(i => i).ToArray();
 
 	/// <summary>Boots, declines automatic update and clicks "New Avatar" on the Menu.</summary>
 	void NewAvatar()
@@ -25,11 +23,6 @@ public class TalentsTests : GameTest
 	{
 		NewAvatar();
 		Assert.Equal("", player.Run("click Pick" + firstClass));
-	}
-
-	void Run(params string[] commands)
-	{
-		foreach (var c in commands) Assert.Equal("", player.Run(c));
 	}
 
 	[Fact]
