@@ -69,7 +69,6 @@ namespace UnityEngine
 
         /// <summary>A Sprite or TextAsset named after the file at path (any extension), or null.</summary>
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type type)
         {
@@ -94,8 +93,6 @@ namespace UnityEngine
     /// like Unity's: a missing string comes back "", a missing array or list comes back empty.</summary>
     public static class JsonUtility
     {
-        public static string ToJson(object obj) => ToJson(obj, false);
-
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null) return "";
@@ -126,13 +123,6 @@ namespace UnityEngine
                 FillObject(target, type, doc.RootElement);
                 return target;
             }
-        }
-
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrWhiteSpace(json) || objectToOverwrite == null) return;
-            using var doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
-            FillObject(objectToOverwrite, objectToOverwrite.GetType(), doc.RootElement);
         }
 
         // ---- reflection ----

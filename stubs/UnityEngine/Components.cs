@@ -32,8 +32,6 @@ namespace UnityEngine
             playingUntil = Engine.time + clip.length;
         }
 
-        public void Stop() => playingUntil = double.NegativeInfinity;
-
         public bool isPlaying => Engine.time < playingUntil;
     }
 
@@ -47,7 +45,6 @@ namespace UnityEngine
     {
         public float alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 
     public class GridLayout : Behaviour
@@ -88,13 +85,11 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
     }
 
     public interface IEventSystemHandler { }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 
     public abstract class UIBehaviour : MonoBehaviour { }
 }

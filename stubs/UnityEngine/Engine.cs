@@ -29,11 +29,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Error.WriteLine(message);
-        public static void Log(object message, Object context) => Console.Error.WriteLine(message);
         public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Console.Error.WriteLine("Exception: " + exception);
     }
 
@@ -41,13 +38,10 @@ namespace UnityEngine
     {
         /// <summary>Seconds the current frame advanced the game (the player's step).</summary>
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime => deltaTime;
         /// <summary>Game time since StandIn.Reset, advanced by each StandIn.Frame.</summary>
         public static float time => (float)Engine.time;
-        public static float unscaledTime => (float)Engine.time;
         /// <summary>Follows the player loop's frames, like time.</summary>
         public static float realtimeSinceStartup => (float)Engine.time;
-        public static int frameCount => Engine.frameCount;
     }
 
     public static class Screen
@@ -66,7 +60,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public Vector2 deltaPosition;
     }
@@ -97,13 +90,6 @@ namespace UnityEngine
         public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
     }
 
-    [AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
-    public sealed class RangeAttribute : PropertyAttribute
-    {
-        public readonly float min, max;
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
-    }
-
     public sealed class HideInInspector : Attribute { }
 
     public sealed class SerializeField : Attribute { }
@@ -111,10 +97,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
     }
 
     // ---------------- PlayerPrefs ----------------
@@ -169,14 +153,6 @@ namespace UnityEngine
             return s != null && int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : defaultValue;
         }
 
-        public static void SetFloat(string key, float value) => Set(key, "float", value.ToString("R", CultureInfo.InvariantCulture));
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue)
-        {
-            var s = Get(key, "float");
-            return s != null && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : defaultValue;
-        }
-
         public static void SetString(string key, string value) => Set(key, "string", value ?? "");
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, "string") ?? defaultValue;
@@ -193,7 +169,5 @@ namespace UnityEngine
             prefs.Clear();
             Write();
         }
-
-        public static void Save() => Write();
     }
 }

@@ -10,22 +10,19 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class CertificateHandler : IDisposable
+    public class CertificateHandler
     {
         protected virtual bool ValidateCertificate(byte[] certificateData) => false;
         internal bool Validate(byte[] certificateData) => ValidateCertificate(certificateData);
-        public void Dispose() { }
     }
 
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         readonly byte[] content;
         internal DownloadHandler(byte[] content) { this.content = content ?? new byte[0]; }
 
         public byte[] data => content;
         public string text => Encoding.UTF8.GetString(content);
-        public bool isDone => true;
-        public void Dispose() { }
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
@@ -67,7 +64,6 @@ namespace UnityEngine.Networking
         /// <summary>Set once a response was received; null if none.</summary>
         public DownloadHandler downloadHandler { get; set; }
         public long responseCode { get; private set; }
-        public bool isDone => Finish();
         bool finished;
         public bool isNetworkError { get; private set; }
         public bool isHttpError => responseCode >= 400;
@@ -168,9 +164,6 @@ namespace UnityEngine.Networking
             if (responseHeaders == null || name == null) return null;
             return responseHeaders.TryGetValue(name, out var v) ? v : null;
         }
-
-        public Dictionary<string, string> GetResponseHeaders() =>
-            responseHeaders == null ? null : new Dictionary<string, string>(responseHeaders, StringComparer.OrdinalIgnoreCase);
 
         public void Dispose() { }
     }

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -41,35 +40,17 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        public static Object Instantiate(Object original) => Engine.Instantiate(original, null);
-        public static Object Instantiate(Object original, Transform parent) => Engine.Instantiate(original, parent);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Engine.Instantiate(original, parent);
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Engine.Instantiate(original, parent);
 
         // ---- Destroy ----
 
         /// <summary>Destroys at once (Unity waits for the end of the frame; the game does not rely on that).</summary>
         public static void Destroy(Object obj) => Engine.Destroy(obj);
-        public static void Destroy(Object obj, float t)
-        {
-            if (t <= 0f) Engine.Destroy(obj);
-            else Engine.DestroyLater(obj, t);
-        }
-        public static void DestroyImmediate(Object obj) => Engine.Destroy(obj);
-        public static void DontDestroyOnLoad(Object target) => Engine.DontDestroyOnLoad(target);
 
         // ---- Find ----
 
         public static T FindObjectOfType<T>() where T : Object => (T)Engine.FindObjectOfType(typeof(T));
-        public static Object FindObjectOfType(Type type) => Engine.FindObjectOfType(type);
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var list = new List<T>();
-            foreach (var o in Engine.FindObjectsOfType(typeof(T))) list.Add((T)o);
-            return list.ToArray();
-        }
     }
 
     public sealed class GameObject : Object
@@ -95,7 +76,6 @@ namespace UnityEngine
 
         /// <summary>Every GameObject's transform is a RectTransform, so UI code finds one everywhere.</summary>
         public Transform transform => rect;
-        public GameObject gameObject => this;
 
         public string tag { get => tagName; set => tagName = value ?? "Untagged"; }
         public bool CompareTag(string tag) => tagName == tag;
@@ -155,16 +135,6 @@ namespace UnityEngine
             Engine.CollectInChildren(this, includeInactive, list, false);
             return list.ToArray();
         }
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = rect; t != null; t = t.parentTransform)
-            {
-                if (!t.go.activeInHierarchy) continue;
-                var c = t.go.GetComponent<T>();
-                if (c != null) return c;
-            }
-            return default;
-        }
     }
 
     public class Component : Object
@@ -178,13 +148,10 @@ namespace UnityEngine
         public bool CompareTag(string tag) => go.CompareTag(tag);
 
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -192,7 +159,6 @@ namespace UnityEngine
         internal bool enabledFlag = true;
 
         public bool enabled { get => enabledFlag; set => enabledFlag = value; }
-        public bool isActiveAndEnabled => enabledFlag && go != null && go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -202,15 +168,9 @@ namespace UnityEngine
 
         /// <summary>Runs the routine to its first yield at once; the player loop resumes it.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(this, routine);
-        public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
-        public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
 
         /// <summary>Calls the parameterless method methodName after time seconds of game time.</summary>
         public void Invoke(string methodName, float time) => Engine.Invoke(this, methodName, time);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
     }
 
     public class Transform : Component, IEnumerable
@@ -222,16 +182,12 @@ namespace UnityEngine
         internal Vector3 localEuler;
 
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
-        public Transform root { get { Transform t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 
         /// <summary>Moves this object under parent (at the end of its children); the bool is ignored.</summary>
         public void SetParent(Transform parent, bool worldPositionStays) => Engine.SetParent(this, parent);
 
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
         public void SetSiblingIndex(int index)
         {
             if (parentTransform == null) return;
@@ -240,7 +196,6 @@ namespace UnityEngine
             list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
         }
         public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public bool IsChildOf(Transform parent)
         {
             for (Transform t = this; t != null; t = t.parentTransform) if (t == parent) return true;

@@ -11,8 +11,6 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) =>
             Engine.LoadScene(sceneName, mode == LoadSceneMode.Single);
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-
         /// <summary>Destroys the scene's root objects now; the operation is done a frame later.</summary>
         public static AsyncOperation UnloadSceneAsync(string sceneName) => Engine.UnloadScene(sceneName);
     }

@@ -15,7 +15,7 @@ namespace UnityEngine
     /// </summary>
     public static class StandIn
     {
-        /// <summary>Name of the main scene (the one BuildMainScene fills). It is not listed in LoadedScenes.</summary>
+        /// <summary>Name of the main scene (the one BuildMainScene fills).</summary>
         public const string MainSceneName = "Main";
 
         /// <summary>Forgets every object (all become destroyed, i.e. fake null), scene, scene builder, coroutine,
@@ -49,9 +49,6 @@ namespace UnityEngine
 
         /// <summary>The live root GameObjects of the loaded scene(s) with that name (MainSceneName for the main scene).</summary>
         public static GameObject[] SceneRoots(string sceneName) => Engine.SceneRoots(sceneName);
-
-        /// <summary>Names of the scenes loaded through SceneManager, in load order (the main scene is not listed).</summary>
-        public static string[] LoadedScenes => Engine.loadedScenes.Select(s => s.name).ToArray();
     }
 
     public class YieldInstruction { }
@@ -72,18 +69,8 @@ namespace UnityEngine
     {
         internal bool done;
         internal int doneFrame = int.MaxValue;
-        Action<AsyncOperation> completedHandlers;
 
         public bool isDone { get { Poll(); return done; } }
-        public float progress => isDone ? 1f : 0.9f;
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add { if (done) value?.Invoke(this); else completedHandlers += value; }
-            remove { completedHandlers -= value; }
-        }
 
         /// <summary>Checks whether the operation finished; returns true when it is done.</summary>
         internal virtual bool Poll()
@@ -92,17 +79,7 @@ namespace UnityEngine
             return done;
         }
 
-        internal void Complete()
-        {
-            if (done) return;
-            done = true;
-            var h = completedHandlers;
-            completedHandlers = null;
-            if (h != null)
-            {
-                try { h(this); } catch (Exception e) { Debug.LogException(e); }
-            }
-        }
+        internal void Complete() => done = true;
     }
 
     internal static class Engine
@@ -147,7 +124,6 @@ namespace UnityEngine
         static readonly List<CoroutineState> coroutines = new List<CoroutineState>();
         static readonly List<InvokeState> invokes = new List<InvokeState>();
         static readonly List<AsyncOperation> operations = new List<AsyncOperation>();
-        static readonly List<KeyValuePair<Object, double>> delayedDestroys = new List<KeyValuePair<Object, double>>();
         static readonly List<MonoBehaviour> pendingAwake = new List<MonoBehaviour>();
         static readonly HashSet<MonoBehaviour> pendingAwakeSet = new HashSet<MonoBehaviour>();
         static readonly Stack<SceneData> buildScenes = new Stack<SceneData>();
@@ -178,7 +154,6 @@ namespace UnityEngine
             coroutines.Clear();
             invokes.Clear();
             operations.Clear();
-            delayedDestroys.Clear();
             pendingAwake.Clear();
             pendingAwakeSet.Clear();
             buildScenes.Clear();
@@ -308,13 +283,6 @@ namespace UnityEngine
 
         internal static void TrackOperation(AsyncOperation op) => operations.Add(op);
 
-        internal static void DontDestroyOnLoad(Object target)
-        {
-            var go = target as GameObject ?? (target as Component)?.go;
-            if (go == null || go.destroyed || go.scene == null) return;
-            if (go.rect.parentTransform == null) SetScene(go, mainScene);
-        }
-
         // ================= components =================
 
         internal static Component AddComponent(GameObject go, Type type)
@@ -328,8 +296,7 @@ namespace UnityEngine
             if (typeof(Transform).IsAssignableFrom(type)) return go.rect;
 
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && go.GetComponent(t) == null) AddComponent(go, t);
+                if (req.m_Type0 != null && go.GetComponent(req.m_Type0) == null) AddComponent(go, req.m_Type0);
 
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = go;
@@ -373,19 +340,6 @@ namespace UnityEngine
                     if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             }
             return null;
-        }
-
-        internal static List<Object> FindObjectsOfType(Type type)
-        {
-            var list = new List<Object>();
-            foreach (var go in objects)
-            {
-                if (!IsLive(go) || !go.activeInHierarchy) continue;
-                if (type == typeof(GameObject)) { list.Add(go); continue; }
-                foreach (var c in go.components)
-                    if (!c.destroyed && type.IsInstanceOfType(c)) list.Add(c);
-            }
-            return list;
         }
 
         internal static Camera MainCamera()
@@ -490,12 +444,6 @@ namespace UnityEngine
             destroyedSinceCleanup++;
         }
 
-        internal static void DestroyLater(Object obj, float t)
-        {
-            if (ReferenceEquals(obj, null)) return;
-            delayedDestroys.Add(new KeyValuePair<Object, double>(obj, time + t));
-        }
-
         // ================= lifecycle =================
 
         static Messages GetMessages(Type type)
@@ -595,14 +543,6 @@ namespace UnityEngine
                 catch (Exception e) { Debug.LogException(e); }
             }
 
-            // delayed destroys
-            foreach (var d in delayedDestroys.ToArray())
-                if (time >= d.Value)
-                {
-                    delayedDestroys.Remove(d);
-                    Destroy(d.Key);
-                }
-
             if (destroyedSinceCleanup > 0)
             {
                 destroyedSinceCleanup = 0;
@@ -621,7 +561,7 @@ namespace UnityEngine
             invokes.RemoveAll(i => i.owner.destroyed);
             foreach (var op in operations.ToArray())
                 if (op.Poll()) operations.Remove(op);
-            return operations.Count == 0 && coroutines.Count == 0 && invokes.Count == 0 && delayedDestroys.Count == 0;
+            return operations.Count == 0 && coroutines.Count == 0 && invokes.Count == 0;
         }
 
         // ================= coroutines =================
@@ -687,24 +627,6 @@ namespace UnityEngine
             }
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine routine)
-        {
-            if (routine == null) return;
-            if (routine.state.owner == owner) Finish(routine.state);
-        }
-
-        internal static void StopCoroutine(MonoBehaviour owner, IEnumerator routine)
-        {
-            foreach (var c in coroutines.ToArray())
-                if (c.owner == owner && ReferenceEquals(c.root, routine)) Finish(c);
-        }
-
-        internal static void StopAllCoroutines(MonoBehaviour owner)
-        {
-            foreach (var c in coroutines.ToArray())
-                if (ReferenceEquals(c.owner, owner)) Finish(c);
-        }
-
         // ================= invoke =================
 
         static MethodInfo FindInvokeMethod(Type type, string name)
@@ -724,12 +646,6 @@ namespace UnityEngine
             }
             invokes.Add(new InvokeState { owner = owner, method = methodName, due = time + delay, frame = frameCount });
         }
-
-        internal static void CancelInvoke(MonoBehaviour owner, string methodName) =>
-            invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (methodName == null || i.method == methodName));
-
-        internal static bool IsInvoking(MonoBehaviour owner, string methodName) =>
-            invokes.Any(i => ReferenceEquals(i.owner, owner) && i.method == methodName);
 
         // ================= Instantiate =================
 

@@ -19,7 +19,6 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> listeners = new List<Delegate>();
 
         public void RemoveAllListeners() => listeners.Clear();
-        public int GetPersistentEventCount() => sceneCalls.Count;
 
         /// <summary>A copy for a cloned object: the scene calls (retargeted by remap), no runtime listeners.</summary>
         internal UnityEventBase CloneWith(Func<Delegate, Delegate> remap)
@@ -40,7 +39,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { if (call != null) listeners.Add(call); }
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
 
         /// <summary>Stand-in only: a call wired in the scene (a persistent call).</summary>
         public void AddSceneCall(UnityAction call) { if (call != null) sceneCalls.Add(call); }
@@ -53,9 +51,6 @@ namespace UnityEngine.Events
 
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) { if (call != null) listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-
         /// <summary>Stand-in only: a call wired in the scene (a persistent call).</summary>
         public void AddSceneCall(UnityAction<T0> call) { if (call != null) sceneCalls.Add(call); }
 
@@ -80,7 +75,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : UIBehaviour
     {
         [SerializeField] Color m_Color = Color.white;
-        public bool raycastTarget = true;
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
         public RectTransform rectTransform => (RectTransform)transform;
@@ -91,7 +85,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         [SerializeField] string m_Text = "";
-        public int fontSize = 14;
 
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
     }
@@ -132,7 +125,6 @@ namespace UnityEngine.UI
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
 
         /// <summary>interactable, and no CanvasGroup above (or on) it says otherwise.</summary>
         public bool IsInteractable()
@@ -188,7 +180,6 @@ namespace UnityEngine.UI
         [SerializeField] Text m_TextComponent;
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
         [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
-        public Graphic placeholder;
 
         public Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
@@ -219,8 +210,6 @@ namespace UnityEngine.UI
     {
         public RectTransform content;
         public RectTransform viewport;
-        public bool horizontal = true;
-        public bool vertical = true;
     }
 
     public class CanvasScaler : UIBehaviour
