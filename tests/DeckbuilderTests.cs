@@ -102,13 +102,12 @@ public class DeckbuilderTests : GameTest
 			Game.RecalculateDeckValues();
 		});
 		Assert.NotEqual(Builder.deckCountGood, Builder.deckCountBad);
-		Assert.Equal("20/20 33/36 1/2 P21 S18 Me14 Ma1", Stats()); // the default deck
+		Assert.Equal("20/20 30/36 1/2 P21 S18 Me14 Ma1", Stats()); // the default deck
 		player.Run("card 1");
-		Assert.Equal("19/20 bad 33/36 1/2 P20 S18 Me14 Ma1", Stats());
+		Assert.Equal("19/20 bad 30/36 1/2 P20 S18 Me14 Ma1", Stats());
 		for (int i = 0; i < 30; i++) player.Run("click PoolRight");
-		player.Run("card 39");
-		player.Run("card 40");
-		Assert.Equal("21/20 39/36 bad 3/2 bad P21 S21 Me19 Ma5", Stats());
+		Run("card 39", "card 40", "click Filter6", "card 35", "card 36");
+		Assert.Equal("23/20 42/36 bad 3/2 bad P22 S27 Me22 Ma9", Stats());
 	}
 
 	/// <summary>The statistics texts (" bad" after one in the bad colour) and the four aptitude sums.</summary>
@@ -182,13 +181,17 @@ public class DeckbuilderTests : GameTest
 		player.Run("click AlertConfirm");
 		Assert.Equal("", Alert);
 		AssertFullDeck(36, 2);
+		Open(new int[0]);
+		player.Run("click GenerateDeck");
+		player.Run("click AlertConfirm");
+		AssertFullDeck(35, 1);
 
-		Open(new[] { 23 });
+		Open(Enumerable.Range(1, 10)); // value 6, Shove (value 0) first
 		Assert.Equal("Autofill deck", Builder.generateDeckText.text);
 		player.Run("click GenerateDeck");
 		Assert.StartsWith("Would you like to fill out your deck with recommended cards?", Alert);
 		player.Run("click AlertConfirm");
-		Assert.Contains(23, Ids(CardManager.deck));
+		Assert.Equal(Enumerable.Range(1, 10), Ids(CardManager.deck).Take(10));
 		AssertFullDeck(35, 1);
 
 		Open(new[] { 27, 28, 31, 32, 33, 34, 35, 36 }); // 41 over 35
@@ -226,7 +229,7 @@ public class DeckbuilderTests : GameTest
 		player.Run("click Play");
 		Assert.Equal("You cannot enter play mode without cards in your deck.", Alert);
 
-		Open(new[] { 31, 32, 33, 34, 35, 36, 38, 39 });
+		Open(new[] { 30, 31, 32, 33, 34, 35, 36, 38, 39 });
 		player.Run("click Play");
 		Assert.Equal("You have less than 20 cards.\r\nThe deckvalue exceeds your limit.\r\nYou have too many boss cards.", Alert);
 		Assert.Equal(ScenesManager.SceneTypes.Deckbuilder, Singleton<ScenesManager>.Instance.currentScene);

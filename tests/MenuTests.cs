@@ -154,20 +154,18 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
-	public void ExitSavesAndEndsThePlayer()
+	public void ExitEndsThePlayerAndLeavesTheSaves()
 	{
 		Boot();
+		Run("click new Saveslot button");
+		Run("click PickDetective");
+		Run("click Menu");
+		string save = PlayerPrefs.GetString("saveslot1data");
 		Run("click Exit");
 		Assert.True(player.Quit);
 		Assert.True(StandIn.QuitRequested);
 		Assert.Equal("1", PlayerPrefs.GetString("ActiveSaveSlots"));
-		Assert.True(PlayerPrefs.HasKey("saveslot1data"));
-
-		Boot();
-		Assert.False(player.Quit);
-		Run("call GameManager.ExitGame");
-		Assert.True(player.Quit);
-		Assert.Equal("1,2", PlayerPrefs.GetString("ActiveSaveSlots"));
+		Assert.Equal(save, PlayerPrefs.GetString("saveslot1data"));
 	}
 
 	[Fact]

@@ -168,6 +168,7 @@ public class PlayTests : GameTest
 		Assert.Equal(new[] { 6, 7 }, Ids(CardManager.hand));
 		Run("click Undo");
 		Assert.Equal(new[] { 6, 7, 5 }, Ids(CardManager.hand));
+		Assert.False(Play.selectedValue.activeSelf || Play.selectedPhysicalValue.activeSelf); // no played card counts
 		Run("click Undo");
 		Assert.Equal(new[] { 6, 5 }, Ids(CardManager.hand));
 		Assert.Equal(7, CardManager.deck.Last().id);
@@ -264,7 +265,7 @@ public class PlayTests : GameTest
 		Assert.Equal(new[] { 1, 6, 27 }, Ids(CardManager.hand));
 		Assert.Equal(new[] { 22, 5, 21 }, Ids(CardManager.discardPile));
 		Assert.Equal(new[] { 27 }, CardManager.adaptedIDs);
-		Assert.False(Play.exchangedPile.activeSelf);
+		Assert.False(Play.exchangedPile.activeSelf || Play.adaptPlaceholder.activeSelf);
 
 		Run("click DiscardPileClose", "click Retain"); // an adapted card is not retained while rules are enforced
 		Assert.Equal("Invalid retain", Play.ActionDisplayCard(Find(27)));

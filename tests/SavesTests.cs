@@ -141,8 +141,9 @@ public class SavesTests : GameTest
 	public void ImportMakesTheFileTheCurrentAvatar()
 	{
 		Boot();
+		Run("click Options", "click EnforceRules", "click OptionsBack");
 		NewAvatar("Captain", "Bo");
-		Run("talent 3", "talent 16", "click PhysicalUp");
+		Run("talent 3", "talent 16", "click PhysicalUp", "click SocialDown"); // Social 0: "-Social" in the TXT
 		Dialog("click ExportAvatar", F("bo.json"));
 		Dialog("click ExportAvatar", F("bo.txt"));
 		Run("click Menu");
@@ -154,7 +155,7 @@ public class SavesTests : GameTest
 		Assert.Equal(("Bo", "Captain", true), (Game.avatarName, Game.firstClass, Game.classCaptain));
 		Assert.Equal(new[] { 3, 16 }, Taken());
 		Assert.Equal(3, T(16).preservedParent);
-		Assert.Equal((2, 2), (Game.aptitudePhysical, Game.aptitudePointsPool));
+		Assert.Equal((2, 3), (Game.aptitudePhysical, Game.aptitudePointsPool));
 		Assert.Equal(20, Deck().Length);
 		Run("click Menu"); // a new avatar: a new slot
 		Assert.Contains("[button] Saveslot 2: Bo", player.Screen());
@@ -166,7 +167,7 @@ public class SavesTests : GameTest
 		Assert.Equal(("Bo", true, false), (Game.avatarName, Game.classCaptain, Game.classAthlete));
 		Assert.Equal(new[] { 3, 16 }, Taken());
 		Assert.Equal(0, T(16).preservedParent); // TXT keeps no parents
-		Assert.Equal(2, Game.aptitudePhysical);
+		Assert.Equal((2, 0), (Game.aptitudePhysical, Game.aptitudeSocial));
 	}
 
 	[Fact]

@@ -245,7 +245,6 @@ public class TalentsTests : GameTest
 		Assert.Equal((10, -5), (Game.aptitudePhysical, Game.aptitudePointsPool));
 		screen = player.Screen();
 		Assert.Contains("PhysicalValue: 10", screen);
-		Assert.DoesNotContain("PhysicalUp", screen);
 		Assert.Contains("WealthUp", screen);
 	}
 
@@ -260,14 +259,14 @@ public class TalentsTests : GameTest
 		Run("click InstructionsClose");
 		Assert.DoesNotContain("InstructionsText", player.Screen());
 
-		// Play: the default deck is 20 cards of value 33 with one boss card
-		Card extra = CardManager.deck.First(c => !c.isBossCard), boss = CardManager.pool.Single(c => c.id == 39);
+		// Play: the default deck is 20 cards of value 30 with one boss card
+		Card extra = CardManager.deck.First(c => !c.isBossCard);
 		CardManager.SendCardToZone(extra, CardManager.pool);
 		Run("click Play");
 		Assert.Contains("AlertText: You have less than 20 cards.", player.Screen());
 		Run("click AlertBack");
 		CardManager.SendCardToZone(extra, CardManager.deck);
-		CardManager.SendCardToZone(boss, CardManager.deck); // value 4
+		foreach (int id in new[] { 36, 39 }) CardManager.SendCardToZone(CardManager.pool.Single(c => c.id == id), CardManager.deck); // value 6 and a boss card
 		Run("click Play");
 		string screen = player.Screen();
 		Assert.DoesNotContain("less than 20", screen);

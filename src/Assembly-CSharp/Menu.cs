@@ -326,7 +326,6 @@ public class Menu : MonoBehaviour, IState
     public void ExitGame()
     {
         Debug.Log("Saving & Quitting.");
-        SaveController.Save();
         Application.Quit();
     }
 

@@ -626,7 +626,6 @@ public class DeckBuilder : MonoBehaviour, IState
         bosscards.Sort (CompareCardToRatio);
         for (int i = 0; i < (Singleton<GameManager>.Instance.bosscardsAllowed - currBossCount) && CardManager.deck.Count < 20; i++)
         {
-            currDVal += bosscards [i].value;
             CardManager.SendCardToZone (bosscards [i], CardManager.deck);
         }
 
@@ -697,7 +696,7 @@ public class DeckBuilder : MonoBehaviour, IState
 
                     for (int j = 0; j < CardManager.deck.Count; j++)
                     {
-                        if ((protectedCards.Contains (CardManager.deck [j]) == false) && (CardManager.deck [j].isBossCard == false) && ((CardManager.deck [j].value > CardManager.deck [deleteIndex].value) || CardManager.deck [deleteIndex].isBossCard || protectedCards.Contains (CardManager.deck [deleteIndex])))
+                        if ((protectedCards.Contains (CardManager.deck [j]) == false) && ((CardManager.deck [j].value > CardManager.deck [deleteIndex].value) || protectedCards.Contains (CardManager.deck [deleteIndex])))
                         {
                             deleteIndex = j;
                         }

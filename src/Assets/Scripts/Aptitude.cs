@@ -91,7 +91,7 @@ public class Aptitude : MonoBehaviour
                 valueDown.gameObject.SetActive(true);
             }
 
-            if (max > value && (Singleton<GameManager>.Instance.aptitudePointsPool > 0 | ignoreRules)) {
+            if ((max > value && Singleton<GameManager>.Instance.aptitudePointsPool > 0) | ignoreRules) {
                 valueUp.gameObject.SetActive(true);
             }
         }

@@ -702,6 +702,7 @@ public class Play : MonoBehaviour, IState
 
             GameManager.actionMemory.RemoveAt(0);
             GameManager.GameState.UpdateAllCardLines();
+            UpdateSelectedStatistics();
         }
         else
         {
@@ -1479,6 +1480,7 @@ public class Play : MonoBehaviour, IState
 
         Singleton<CardManager>.Instance.adaptIsActive = false;
         exchangedPile.SetActive(false);
+        adaptPlaceholder.SetActive(false);
         if (discardPileViewer.activeSelf)
             UpdateDiscardPileViewer();
         UpdateHandCardLine();

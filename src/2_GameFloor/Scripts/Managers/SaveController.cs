@@ -738,7 +738,7 @@ public class SaveController : Singleton<SaveController>
 
         bool noInvalid = true;
 
-        Match m = Regex.Match(savestring, @"^name:\s*(?<name>.*?)\s*class\(es\):\s*(?:(?<class>[a-z]+)(?:,\s?|(?=\s*cards)))*\s*cards:\s*(?:(?<card>[0-9]+)(?:,\s?|(?=\s*talents)|(?=\s*$)))*\s*(?:talents:\s*(?:(?<talent>[0-9]+)(?:,\s?|(?=\s*start\s?aptitudes:\s*)|(?=\s*$)))*)?\s*(?:start\s?aptitudes:\s*(?:(?<aptitude>[a-z]+)(?:,\s?|(?=\s*$)))*)?\s*$", RegexOptions.IgnoreCase);
+        Match m = Regex.Match(savestring, @"^name:\s*(?<name>.*?)\s*class\(es\):\s*(?:(?<class>[a-z]+)(?:,\s?|(?=\s*cards)))*\s*cards:\s*(?:(?<card>[0-9]+)(?:,\s?|(?=\s*talents)|(?=\s*$)))*\s*(?:talents:\s*(?:(?<talent>[0-9]+)(?:,\s?|(?=\s*start\s?aptitudes:\s*)|(?=\s*$)))*)?\s*(?:start\s?aptitudes:\s*(?:(?<aptitude>-?[a-z]+)(?:,\s?|(?=\s*$)))*)?\s*$", RegexOptions.IgnoreCase);
         if (m.Success)
         {
             //cards
