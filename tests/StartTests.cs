@@ -33,6 +33,8 @@ public class StartTests : GameTest
 		Assert.Contains("Would you like to enable automatic update?", screen);
 		Assert.Contains("[button] AlertCancel: No", screen);
 		Assert.Contains("[button] AlertConfirm: Yes", screen);
+		Assert.Equal("The alert is open: answer it first.", player.Run("click new Saveslot button")); // the alert covers the screen
+		Assert.IsType<Menu>(GameManager.GameState);
 
 		Assert.Equal("", player.Run("click AlertCancel"));
 		Assert.False(Game.alertWindow.activeSelf);
@@ -64,6 +66,8 @@ public class StartTests : GameTest
 		Assert.Equal("", player.Run("call CardGenerator.GenerateCards")); // as an update's "Refresh now" does while the Menu shows
 		AssertEveryCardInPool();
 		Assert.Equal(CardManager.totalCards, Game.cards.GetComponentsInChildren<Card>(true).Length);
+		Run("click Saveslot 1:"); // the unnamed avatar's slot, named "Saveslot 1: "
+		Assert.IsType<TalentsPicker>(GameManager.GameState);
 	}
 
 	static void AssertEveryCardInPool()

@@ -237,7 +237,7 @@ public class TalentsTests : GameTest
 
 		// Rules not enforced (the Menu's option): 0 to 10, whatever the pool
 		player.Boot(dir, 1920, 1080);
-		Run("click Options", "click EnforceRules", "click OptionsBack", "click new Saveslot button", "click PickAthlete");
+		Run("click AlertCancel", "click Options", "click EnforceRules", "click OptionsBack", "click new Saveslot button", "click PickAthlete");
 		Run("click SocialDown");
 		Assert.Equal(0, Game.aptitudeSocial);
 		Assert.DoesNotContain("SocialDown", player.Screen());

@@ -116,6 +116,12 @@ public class Player
 
 	static GameManager Game => UnityEngine.Object.FindObjectOfType<GameManager>();
 
+	/// <summary>The alert window when it shows. It lies over the screen, so only its own controls answer.</summary>
+	static GameObject Alert => Game is GameManager gm && gm.alertWindow && gm.alertWindow.activeInHierarchy ? gm.alertWindow : null;
+
+	/// <summary>What the user is told for a command aimed at anything outside the open alert.</summary>
+	const string Covered = "The alert is open: answer it first.";
+
 	static bool Loading()
 	{
 		var gm = Game;
@@ -158,6 +164,7 @@ public class Player
 		if (command == "") return "";
 		string[] parts = command.Split(' ', 2);
 		string verb = parts[0].ToLowerInvariant(), rest = parts.Length > 1 ? parts[1].Trim() : "";
+		if (Alert && verb is "card" or "hover" or "talent") return Covered;
 		switch (verb)
 		{
 			case "click": return Click(rest);
@@ -184,8 +191,7 @@ public class Player
 	static List<GameObject> SearchRoots()
 	{
 		var roots = new List<GameObject>();
-		var gm = Game;
-		if (gm != null && gm.alertWindow && gm.alertWindow.activeInHierarchy) roots.Add(gm.alertWindow);
+		if (Alert) roots.Add(Alert);
 		roots.AddRange(ScreenRoots());
 		roots.AddRange(StandIn.SceneRoots(StandIn.MainSceneName));
 		return roots;
@@ -205,13 +211,14 @@ public class Player
 	}
 
 	static IEnumerable<GameObject> Named(string name, bool activeOnly) =>
-		SearchRoots().SelectMany(Walk).Where(g => g.name == name && (!activeOnly || g.activeInHierarchy));
+		SearchRoots().SelectMany(Walk).Where(g => g.name.Trim() == name && (!activeOnly || g.activeInHierarchy));
 
 	string Click(string name)
 	{
 		if (name == "") return "Usage: click NAME";
 		var go = Named(name, true).FirstOrDefault(g => g.GetComponent<Button>() != null || g.GetComponent<Toggle>() != null);
 		if (go == null) return "No button or toggle '" + name + "' on the screen.";
+		if (Alert && !go.transform.IsChildOf(Alert.transform)) return Covered;
 		var button = go.GetComponent<Button>();
 		if (button != null)
 		{
@@ -267,6 +274,7 @@ public class Player
 		if (parts[0] == "") return "Usage: type NAME TEXT";
 		var input = Named(parts[0], true).Select(g => g.GetComponent<InputField>()).FirstOrDefault(i => i != null);
 		if (input == null) return "No input field '" + parts[0] + "' on the screen.";
+		if (Alert && !input.transform.IsChildOf(Alert.transform)) return Covered;
 		if (!input.enabled || !input.IsInteractable()) return "'" + parts[0] + "' is not interactable.";
 		input.text = parts.Length > 1 ? parts[1] : "";
 		input.onEndEdit.Invoke(input.text);
@@ -335,10 +343,10 @@ public class Player
 		sb.Append("State: ").Append(GameManager.GameState == null ? "none" : GameManager.GameState.GetType().Name)
 			.Append(Loading() ? " (loading)" : "").Append("   Screen: ").Append(UnityEngine.Screen.width).Append('x')
 			.Append(UnityEngine.Screen.height).Append(' ').AppendLine(canvas);
-		if (gm != null && gm.alertWindow && gm.alertWindow.activeInHierarchy)
+		if (Alert)
 		{
 			sb.AppendLine("Alert:");
-			Describe(gm.alertWindow, sb, "  ", new HashSet<Text>());
+			Describe(Alert, sb, "  ", new HashSet<Text>());
 			sb.AppendLine("--");
 		}
 		var labels = new HashSet<Text>();
