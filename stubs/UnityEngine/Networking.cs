@@ -10,10 +10,10 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
+    /// <summary>Only for the game's AcceptAllNotNullCertificates to build; the game sets no certificate handler.</summary>
     public class CertificateHandler
     {
         protected virtual bool ValidateCertificate(byte[] certificateData) => false;
-        internal bool Validate(byte[] certificateData) => ValidateCertificate(certificateData);
     }
 
     public class DownloadHandler
@@ -27,7 +27,7 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
+        internal UnityWebRequest webRequest;
 
         internal override bool Poll()
         {
@@ -38,17 +38,14 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequest : IDisposable
     {
-        public const string kHttpVerbGET = "GET";
         public const string UpdateServerVariable = "FOF_UPDATE_SERVER";
         const string GameHost = "https://game.example";
 
         sealed class Result
         {
-            public bool received;
             public long code;
             public byte[] body;
             public Dictionary<string, string> headers;
-            public string error;
         }
 
         static readonly HttpClient sharedClient = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
@@ -56,29 +53,22 @@ namespace UnityEngine.Networking
         Task<Result> task;
         Dictionary<string, string> responseHeaders;
 
-        public string url { get; set; }
-        public string method { get; set; } = kHttpVerbGET;
+        readonly string url;
         /// <summary>Seconds; 0 means no timeout.</summary>
         public int timeout { get; set; }
-        public CertificateHandler certificateHandler { get; set; }
         /// <summary>Set once a response was received; null if none.</summary>
-        public DownloadHandler downloadHandler { get; set; }
+        public DownloadHandler downloadHandler { get; private set; }
         public long responseCode { get; private set; }
         bool finished;
         public bool isNetworkError { get; private set; }
         public bool isHttpError => responseCode >= 400;
-        public string error { get; private set; }
 
-        public UnityWebRequest(string url, string method)
-        {
-            this.url = url;
-            this.method = method;
-        }
+        UnityWebRequest(string url) { this.url = url; }
 
-        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, kHttpVerbGET);
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri);
 
         /// <summary>The requested address after the FOF_UPDATE_SERVER setting is applied.</summary>
-        public static string ResolveUrl(string url)
+        static string ResolveUrl(string url)
         {
             var server = Environment.GetEnvironmentVariable(UpdateServerVariable);
             if (string.IsNullOrEmpty(server) || url == null) return url;
@@ -92,48 +82,23 @@ namespace UnityEngine.Networking
             if (task != null) throw new InvalidOperationException("UnityWebRequest has already been sent; its field cannot be altered");
             var op = new UnityWebRequestAsyncOperation { webRequest = this };
             string target = ResolveUrl(url);
-            string verb = method ?? kHttpVerbGET;
             int seconds = timeout;
-            var handler = certificateHandler;
-            task = Task.Run(() => Exchange(target, verb, seconds, handler));
+            task = Task.Run(() => Exchange(target, seconds));
             Engine.TrackOperation(op);
             return op;
         }
 
-        static async Task<Result> Exchange(string target, string verb, int seconds, CertificateHandler certificates)
+        /// <summary>A failed or timed-out exchange faults the task: Finish makes it a network error.</summary>
+        static async Task<Result> Exchange(string target, int seconds)
         {
-            var result = new Result();
-            HttpClient client = sharedClient;
-            HttpClientHandler ownHandler = null;
-            try
-            {
-                if (certificates != null)
-                {
-                    ownHandler = new HttpClientHandler
-                    {
-                        ServerCertificateCustomValidationCallback = (msg, cert, chain, errors) => certificates.Validate(cert?.RawData)
-                    };
-                    client = new HttpClient(ownHandler) { Timeout = Timeout.InfiniteTimeSpan };
-                }
-                using var cts = seconds > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(seconds)) : new CancellationTokenSource();
-                using var request = new HttpRequestMessage(new HttpMethod(verb), target);
-                using var response = await client.SendAsync(request, HttpCompletionOption.ResponseContentRead, cts.Token).ConfigureAwait(false);
-                var body = await response.Content.ReadAsByteArrayAsync(cts.Token).ConfigureAwait(false);
-                var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                foreach (var h in response.Headers) headers[h.Key] = string.Join(", ", h.Value);
-                foreach (var h in response.Content.Headers) headers[h.Key] = string.Join(", ", h.Value);
-                result.code = (long)response.StatusCode;
-                result.body = body;
-                result.headers = headers;
-                result.received = true;
-            }
-            catch (OperationCanceledException) { result.error = "Request timeout"; }
-            catch (Exception e) { result.error = "Cannot connect to destination host (" + e.Message + ")"; }
-            finally
-            {
-                if (ownHandler != null) client.Dispose();
-            }
-            return result;
+            using var cts = seconds > 0 ? new CancellationTokenSource(TimeSpan.FromSeconds(seconds)) : new CancellationTokenSource();
+            using var request = new HttpRequestMessage(HttpMethod.Get, target);
+            using var response = await sharedClient.SendAsync(request, HttpCompletionOption.ResponseContentRead, cts.Token).ConfigureAwait(false);
+            var body = await response.Content.ReadAsByteArrayAsync(cts.Token).ConfigureAwait(false);
+            var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var h in response.Headers) headers[h.Key] = string.Join(", ", h.Value);
+            foreach (var h in response.Content.Headers) headers[h.Key] = string.Join(", ", h.Value);
+            return new Result { code = (long)response.StatusCode, body = body, headers = headers };
         }
 
         /// <summary>Copies the finished exchange into the request (main thread); true once done.</summary>
@@ -141,19 +106,14 @@ namespace UnityEngine.Networking
         {
             if (finished) return true;
             if (task == null || !task.IsCompleted) return false;
-            var r = task.IsCompletedSuccessfully ? task.Result : new Result { error = "Cannot connect to destination host" };
-            if (r.received)
+            if (task.IsCompletedSuccessfully)
             {
+                var r = task.Result;
                 responseCode = r.code;
                 downloadHandler = new DownloadHandler(r.body);
                 responseHeaders = r.headers;
-                if (r.code >= 400) error = "HTTP/1.1 " + r.code;
             }
-            else
-            {
-                isNetworkError = true;
-                error = r.error;
-            }
+            else isNetworkError = true;
             finished = true;
             return true;
         }
