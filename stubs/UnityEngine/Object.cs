@@ -40,7 +40,6 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Instantiate(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Instantiate(original, parent);
 
         // ---- Destroy ----
@@ -61,17 +60,13 @@ namespace UnityEngine
         internal Engine.SceneData scene;
         string tagName = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, null) { }
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             rect = new RectTransform();
             rect.go = this;
-            this.components.Add(rect);
+            components.Add(rect);
             Engine.RegisterGameObject(this);
-            if (components != null)
-                foreach (var t in components) AddComponent(t);
         }
 
         /// <summary>Every GameObject's transform is a RectTransform, so UI code finds one everywhere.</summary>
@@ -181,7 +176,7 @@ namespace UnityEngine
         internal Vector3 localScl = Vector3.one;
         internal Vector3 localEuler;
 
-        public Transform parent { get => parentTransform; set => SetParent(value, true); }
+        public Transform parent => parentTransform;
 
         public void SetParent(Transform parent) => SetParent(parent, true);
 

@@ -2,14 +2,12 @@
 // console player registered (StandIn.RegisterScene). Written from the game's calls.
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
+    public enum LoadSceneMode { Additive = 1 }
 
     public static class SceneManager
     {
-        /// <summary>Runs the scene's builder now (Awake deferred until it returns); the operation is done a frame later.
-        /// Single first unloads the scenes loaded through SceneManager (the main scene stays).</summary>
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) =>
-            Engine.LoadScene(sceneName, mode == LoadSceneMode.Single);
+        /// <summary>Runs the scene's builder now (Awake deferred until it returns); the operation is done a frame later.</summary>
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Engine.LoadScene(sceneName);
 
         /// <summary>Destroys the scene's root objects now; the operation is done a frame later.</summary>
         public static AsyncOperation UnloadSceneAsync(string sceneName) => Engine.UnloadScene(sceneName);

@@ -37,11 +37,11 @@ namespace UnityEngine
         public static void MakePrefab(GameObject go) => Engine.MakePrefab(go);
 
         /// <summary>One frame: advances Time, marks due async operations done, then runs pending Starts,
-        /// Updates, coroutine steps, invokes and delayed destroys that are due.</summary>
+        /// Updates, coroutine steps and invokes that are due.</summary>
         public static void Frame(float deltaTime) => Engine.Frame(deltaTime);
 
         /// <summary>True when no scene or other async operation is pending, no web request is in flight, no
-        /// coroutine is still running (whatever it waits on), no Invoke and no delayed Destroy is pending.</summary>
+        /// coroutine is still running (whatever it waits on) and no Invoke is pending.</summary>
         public static bool IsIdle => Engine.IsIdle();
 
         /// <summary>Set by Application.Quit().</summary>
@@ -239,15 +239,13 @@ namespace UnityEngine
             return objects.Where(g => !g.destroyed && g.rect.parentTransform == null && scenes.Contains(g.scene)).ToArray();
         }
 
-        internal static AsyncOperation LoadScene(string name, bool single)
+        internal static AsyncOperation LoadScene(string name)
         {
             if (name == null || !builders.TryGetValue(name, out var build))
             {
                 Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
                 return null;
             }
-            if (single)
-                foreach (var s in loadedScenes.ToArray()) UnloadSceneData(s);
             var scene = new SceneData { name = name };
             loadedScenes.Add(scene);
             RunBuild(scene, build);
@@ -655,14 +653,7 @@ namespace UnityEngine
                 throw new ArgumentException("The Object you want to instantiate is null.");
             if (!ReferenceEquals(parent, null) && parent.destroyed) throw new ArgumentException("The parent to instantiate under was destroyed.");
 
-            GameObject srcRoot = original as GameObject ?? (original as Component)?.go;
-            if (srcRoot == null)
-            {
-                var copy = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
-                copy.destroyed = false;
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
+            GameObject srcRoot = original as GameObject ?? ((Component)original).go;
 
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<KeyValuePair<Component, Component>>();
