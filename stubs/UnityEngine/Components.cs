@@ -50,11 +50,10 @@ namespace UnityEngine
     public class GridLayout : Behaviour
     {
         public Vector3 cellSize = new Vector3(1, 1, 0);
-        public Vector3 cellGap = Vector3.zero;
 
-        /// <summary>x * (cellSize.x + cellGap.x), y * (cellSize.y + cellGap.y), z * cellSize.z.</summary>
+        /// <summary>The cell times cellSize (no gap).</summary>
         public Vector3 CellToLocal(Vector3Int cellPosition) =>
-            new Vector3(cellPosition.x * (cellSize.x + cellGap.x), cellPosition.y * (cellSize.y + cellGap.y), cellPosition.z * cellSize.z);
+            new Vector3(cellPosition.x * cellSize.x, cellPosition.y * cellSize.y, cellPosition.z * cellSize.z);
     }
 
     public sealed class Grid : GridLayout { }
@@ -64,7 +63,7 @@ namespace UnityEngine.Rendering.PostProcessing
 {
     public sealed class PostProcessLayer : MonoBehaviour
     {
-        public enum Antialiasing { None, FastApproximateAntialiasing, SubpixelMorphologicalAntialiasing, TemporalAntialiasing }
+        public enum Antialiasing { None, FastApproximateAntialiasing }
 
         public Antialiasing antialiasingMode = Antialiasing.None;
     }
@@ -77,19 +76,13 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; set; }
     }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
     }
 
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-    }
-
-    public interface IEventSystemHandler { }
-    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
-    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface IPointerEnterHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler { void OnPointerExit(PointerEventData eventData); }
 
     public abstract class UIBehaviour : MonoBehaviour { }
 }

@@ -48,13 +48,11 @@ namespace UnityEngine
     {
         public static int width { get; internal set; } = 1920;
         public static int height { get; internal set; } = 1080;
-        public static bool fullScreen { get; set; }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
     }
 

@@ -11,8 +11,6 @@ namespace SimpleFileBrowser
 
         public enum PickMode { Files = 0, Folders = 1, FilesAndFolders = 2 }
 
-        public static bool IsOpen { get; private set; }
-
         public static bool ShowSaveDialog(OnSuccess onSuccess, OnCancel onCancel, PickMode pickMode, bool allowMultiSelection = false,
             string initialPath = null, string initialFilename = null, string title = "Save", string saveButtonText = "Save") =>
             Show(onSuccess, onCancel, initialFilename, title);
@@ -26,9 +24,7 @@ namespace SimpleFileBrowser
         {
             Console.Out.WriteLine(title + ": " + (initialFilename ?? ""));
             Console.Out.Flush();
-            IsOpen = true;
             string line = Console.In.ReadLine();
-            IsOpen = false;
             string path = line?.Trim();
             if (string.IsNullOrEmpty(path))
                 onCancel?.Invoke();

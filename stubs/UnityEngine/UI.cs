@@ -100,26 +100,12 @@ namespace UnityEngine.UI
         public Color highlightedColor;
         public Color pressedColor;
         public Color selectedColor;
-        public Color disabledColor;
-        public float colorMultiplier;
-        public float fadeDuration;
-
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = new Color(1f, 1f, 1f, 1f),
-            highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f),
-            pressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 1f),
-            selectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f),
-            disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f
-        };
     }
 
     public class Selectable : UIBehaviour
     {
         [SerializeField] bool m_Interactable = true;
-        [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        [SerializeField] ColorBlock m_Colors;
         [SerializeField] Graphic m_TargetGraphic;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
