@@ -144,7 +144,6 @@ namespace UnityEngine
         static string Get(string key, string type) => prefs.TryGetValue(key, out var e) && e.type == type ? e.value : null;
 
         public static void SetInt(string key, int value) => Set(key, "int", value.ToString(CultureInfo.InvariantCulture));
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue)
         {
             var s = Get(key, "int");
@@ -152,7 +151,6 @@ namespace UnityEngine
         }
 
         public static void SetString(string key, string value) => Set(key, "string", value ?? "");
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, "string") ?? defaultValue;
 
         public static bool HasKey(string key) => prefs.ContainsKey(key);
