@@ -48,13 +48,11 @@ namespace UnityEngine
     {
         public static int width { get; internal set; } = 1920;
         public static int height { get; internal set; } = 1080;
-        public static bool fullScreen { get; set; }
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;
             Screen.height = height;
-            fullScreen = fullscreen;
         }
     }
 
@@ -146,7 +144,6 @@ namespace UnityEngine
         static string Get(string key, string type) => prefs.TryGetValue(key, out var e) && e.type == type ? e.value : null;
 
         public static void SetInt(string key, int value) => Set(key, "int", value.ToString(CultureInfo.InvariantCulture));
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue)
         {
             var s = Get(key, "int");
@@ -154,7 +151,6 @@ namespace UnityEngine
         }
 
         public static void SetString(string key, string value) => Set(key, "string", value ?? "");
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, "string") ?? defaultValue;
 
         public static bool HasKey(string key) => prefs.ContainsKey(key);
