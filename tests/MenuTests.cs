@@ -134,7 +134,7 @@ public class MenuTests : GameTest
 		Run("click AlertCancel"); // "No"
 		Assert.False(Game.alertWindow.activeSelf);
 		Assert.True(PlayerPrefs.HasKey("saveslot1data"));
-		Assert.Equal(1, PlayerPrefs.GetInt("SaveSlotIncrement"));
+		Assert.Equal(1, PlayerPrefs.GetInt("SaveSlotIncrement", 0));
 
 		Run("click DeleteSaveData");
 		Run("click AlertConfirm");
@@ -160,12 +160,12 @@ public class MenuTests : GameTest
 		Run("click new Saveslot button");
 		Run("click PickDetective");
 		Run("click Menu");
-		string save = PlayerPrefs.GetString("saveslot1data");
+		string save = PlayerPrefs.GetString("saveslot1data", "");
 		Run("click Exit");
 		Assert.True(player.Quit);
 		Assert.True(StandIn.QuitRequested);
-		Assert.Equal("1", PlayerPrefs.GetString("ActiveSaveSlots"));
-		Assert.Equal(save, PlayerPrefs.GetString("saveslot1data"));
+		Assert.Equal("1", PlayerPrefs.GetString("ActiveSaveSlots", ""));
+		Assert.Equal(save, PlayerPrefs.GetString("saveslot1data", ""));
 	}
 
 	[Fact]

@@ -20,7 +20,7 @@ public class SavesTests : GameTest
 	}
 
 	static int[] Deck() => CardManager.deck.Select(c => c.id).OrderBy(i => i).ToArray();
-	static PlayerState Slot(int n) => JsonUtility.FromJson<PlayerState>(PlayerPrefs.GetString("saveslot" + n + "data"));
+	static PlayerState Slot(int n) => JsonUtility.FromJson<PlayerState>(PlayerPrefs.GetString("saveslot" + n + "data", ""));
 	string F(string name) => Path.Combine(dir, name);
 
 	/// <summary>Boots and declines automatic update on a first start.</summary>
@@ -52,8 +52,8 @@ public class SavesTests : GameTest
 		NewAvatar("Adventurer", "Al & Co");
 		Assert.Empty(Game.activeSaveSlots);
 		Run("click Menu");
-		Assert.Equal("Al &#38; Co|Adventurer|0|0|0", PlayerPrefs.GetString("saveslot1info"));
-		Assert.Equal("1", PlayerPrefs.GetString("ActiveSaveSlots"));
+		Assert.Equal("Al &#38; Co|Adventurer|0|0|0", PlayerPrefs.GetString("saveslot1info", ""));
+		Assert.Equal("1", PlayerPrefs.GetString("ActiveSaveSlots", ""));
 		var saved = Slot(1);
 		Assert.Equal(("Al &#38; Co", "Adventurer"), (saved.Name, saved.FirstClass));
 		Assert.Equal(new[] { "Adventurer" }, saved.Classes);
@@ -62,13 +62,13 @@ public class SavesTests : GameTest
 
 		// Opened again, it stays in its slot, saved from the deck builder too.
 		Run("click Saveslot 1: Al & Co", "click Deckbuilder", "card 1", "click Menu");
-		Assert.Equal(1, PlayerPrefs.GetInt("SaveSlotIncrement"));
+		Assert.Equal(1, PlayerPrefs.GetInt("SaveSlotIncrement", 0));
 		Assert.DoesNotContain(1, Slot(1).Cards);
 
 		NewAvatar("Captain", "Bo");
 		Run("click Menu");
-		Assert.Equal("1,2", PlayerPrefs.GetString("ActiveSaveSlots"));
-		Assert.Equal("Bo|Captain|0|1|0", PlayerPrefs.GetString("saveslot2info"));
+		Assert.Equal("1,2", PlayerPrefs.GetString("ActiveSaveSlots", ""));
+		Assert.Equal("Bo|Captain|0|1|0", PlayerPrefs.GetString("saveslot2info", ""));
 	}
 
 	[Fact]
@@ -261,7 +261,7 @@ public class SavesTests : GameTest
 
 		Run("click Saveslot 1: Al", "click DeleteAvatar", "click AlertConfirm");
 		Assert.IsType<Menu>(GameManager.GameState);
-		Assert.Equal("2", PlayerPrefs.GetString("ActiveSaveSlots"));
+		Assert.Equal("2", PlayerPrefs.GetString("ActiveSaveSlots", ""));
 		Assert.False(PlayerPrefs.HasKey("saveslot1info") || PlayerPrefs.HasKey("saveslot1data"));
 		string screen = player.Screen();
 		Assert.DoesNotContain("Saveslot 1", screen);

@@ -279,7 +279,7 @@ public class TalentsTests : GameTest
 		Run("click Menu"); // saves the avatar
 		Assert.IsType<Menu>(GameManager.GameState);
 		Assert.Contains("[button] Saveslot 1: Bob", player.Screen());
-		Assert.Contains("\"Bob\"", PlayerPrefs.GetString("saveslot1data"));
+		Assert.Contains("\"Bob\"", PlayerPrefs.GetString("saveslot1data", ""));
 
 		Run("click Saveslot 1: Bob", "click DeleteAvatar");
 		Assert.Contains("Are you sure you wish to delete this avatar?", player.Screen());
@@ -291,6 +291,6 @@ public class TalentsTests : GameTest
 		Run("click new Saveslot button", "click PickAthlete", "click Deckbuilder"); // saves it too
 		Assert.Equal(ScenesManager.SceneTypes.Deckbuilder, Singleton<ScenesManager>.Instance.currentScene);
 		Assert.Single(Game.activeSaveSlots);
-		Assert.Contains("Athlete", PlayerPrefs.GetString("saveslot" + Game.activeSaveSlots[0] + "data"));
+		Assert.Contains("Athlete", PlayerPrefs.GetString("saveslot" + Game.activeSaveSlots[0] + "data", ""));
 	}
 }
