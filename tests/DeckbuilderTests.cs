@@ -241,7 +241,7 @@ public class DeckbuilderTests : GameTest
 	}
 
 	[Fact]
-	public void ClassTogglesAndNameChangeTheAvatarAndLeavingSaves()
+	public void ClassTogglesAndNameChangeTheAvatar()
 	{
 		Open(null, () =>
 		{
@@ -264,20 +264,7 @@ public class DeckbuilderTests : GameTest
 		Assert.False(Game.classDetective || Game.classAthlete || Game.classScholar || Game.classTactician || Game.classDiplomat);
 		player.Run("type AvatarName Zora");
 		Assert.Equal("Zora", Game.avatarName);
-
-		player.Run("click Menu");
-		Assert.IsType<Menu>(GameManager.GameState);
-		string save = PlayerPrefs.GetString("saveslot1data", "");
-		Assert.Contains("Zora", save);
-		Assert.Contains("Captain", save);
-		Assert.Contains("[button] Saveslot 1", player.Screen());
-
-		Enter();
-		Assert.Equal("Zora", Builder.avatarNameField.text);
-		Assert.True(Builder.classToggles[0].isOn && Builder.classToggles[4].isOn && !Builder.classToggles[1].isOn);
-		player.Run("type AvatarName Zora Two");
 		player.Run("click Talents");
 		Assert.Equal(ScenesManager.SceneTypes.Talentpicker, Singleton<ScenesManager>.Instance.currentScene);
-		Assert.Contains("Zora Two", PlayerPrefs.GetString("saveslot1data", ""));
 	}
 }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -8,7 +7,7 @@ public class RuleTests
 {
     public RuleTests()
     {
-        StandIn.Reset(Directory.CreateTempSubdirectory().FullName);
+        StandIn.Reset(null); // PlayerPrefs in memory: no folder left behind
     }
 
     [Fact]

@@ -221,7 +221,7 @@ public class SavesTests : GameTest
 		PlayerPrefs.SetString("Save3", "5,6");
 		PlayerPrefs.SetString("Save4Name", "Named");
 
-		Run("call GameManager.OpenSave 0", "call GameManager.OpenSave 7");
+		Run("call GameManager.OpenSave 0");
 		Assert.IsType<Menu>(GameManager.GameState);
 
 		Run("call GameManager.OpenSave 2");

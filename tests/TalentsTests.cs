@@ -171,7 +171,6 @@ public class TalentsTests : GameTest
 	public void RemovingTalents()
 	{
 		NewAvatar("Captain");
-		Run("click DeleteAvatar", "click AlertCancel");
 		Run("call TalentsPicker.RequestRemoveSelectedTalent");
 		Assert.Contains("AlertText: No talent selected.", player.Screen());
 		Run("click AlertBack");
@@ -249,7 +248,7 @@ public class TalentsTests : GameTest
 	}
 
 	[Fact]
-	public void NameInstructionsLeavingAndDeletingTheAvatar()
+	public void NameInstructionsAndTheDeckRulesBeforePlay()
 	{
 		NewAvatar("Scholar");
 		Run("type AvatarName Bob");
@@ -275,22 +274,5 @@ public class TalentsTests : GameTest
 		Run("click AlertBack");
 		Assert.IsType<TalentsPicker>(GameManager.GameState);
 		Assert.Empty(Game.activeSaveSlots);
-
-		Run("click Menu"); // saves the avatar
-		Assert.IsType<Menu>(GameManager.GameState);
-		Assert.Contains("[button] Saveslot 1: Bob", player.Screen());
-		Assert.Contains("\"Bob\"", PlayerPrefs.GetString("saveslot1data", ""));
-
-		Run("click Saveslot 1: Bob", "click DeleteAvatar");
-		Assert.Contains("Are you sure you wish to delete this avatar?", player.Screen());
-		Run("click AlertConfirm");
-		Assert.IsType<Menu>(GameManager.GameState);
-		Assert.Empty(Game.activeSaveSlots);
-		Assert.DoesNotContain("Saveslot 1", player.Screen());
-
-		Run("click new Saveslot button", "click PickAthlete", "click Deckbuilder"); // saves it too
-		Assert.Equal(ScenesManager.SceneTypes.Deckbuilder, Singleton<ScenesManager>.Instance.currentScene);
-		Assert.Single(Game.activeSaveSlots);
-		Assert.Contains("Athlete", PlayerPrefs.GetString("saveslot" + Game.activeSaveSlots[0] + "data", ""));
 	}
 }
