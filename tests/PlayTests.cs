@@ -14,34 +14,25 @@ public class PlayTests : GameTest
 	static int[] Shown(List<Card> zone) => Ids(zone.Where(c => c.isVisible));
 	static Card Find(int id) => Game.cards.GetComponentsInChildren<Card>(true).First(c => c.id == id);
 
-	/// <summary>Sets the avatar, puts the default deck in the deck and loads Play, as the talent picker and deck builder do.</summary>
-	int[] EnterPlay(Action<GameManager> avatar, params int[] top)
+	/// <summary>New Avatar, clicks in the picker (a number takes that talent), then Play with the default deck.</summary>
+	int[] EnterPlay(string picker, params int[] top)
 	{
 		player.Boot(dir, 1920, 1080);
-		player.Run("click AlertCancel");
-		avatar(Game);
-		int[] ids = Game.defaultDeck.text.Split(',').Select(int.Parse).ToArray();
-		foreach (int id in ids) CardManager.SendCardToZone(CardManager.pool.Single(c => c.id == id), CardManager.deck);
-		GameManager.GameState.Exit();
-		foreach (Card card in CardManager.pool) card.ToggleShowHide(false); // as the talent picker's Enter does on the way here
-		Singleton<ScenesManager>.Instance.LoadScene(ScenesManager.SceneTypes.Play);
-		player.Settle();
+		Run("click AlertCancel", "click new Saveslot button");
+		foreach (string w in picker.Split()) Run(char.IsDigit(w[0]) ? "talent " + w : "click " + w);
+		Run("click Play");
 		foreach (int id in top.Reverse()) // these cards on top of the shuffled deck, in this order
 		{
 			CardManager.deck.Remove(Find(id));
 			CardManager.deck.Insert(0, Find(id));
 		}
-		return ids;
+		return Game.defaultDeck.text.Split(',').Select(int.Parse).ToArray();
 	}
 
-	/// <summary>Clicks cards as a user does, a moment apart (a card ignores a click right after its last one).</summary>
+	/// <summary>Clicks cards one by one (each command runs frames enough for a card to take the next click).</summary>
 	void Click(params int[] ids)
 	{
-		foreach (int id in ids)
-		{
-			for (int i = 0; i < 12; i++) StandIn.Frame(Player.Step);
-			Run("card " + id);
-		}
+		foreach (int id in ids) Run("card " + id);
 	}
 
 	void Draw(int n)
@@ -59,20 +50,20 @@ public class PlayTests : GameTest
 	[Fact]
 	public void EnteringShowsTheShuffledDeckFaceDownAndTheAvatarsClassZones()
 	{
-		int[] ids = EnterPlay(g => { g.classDetective = true; g.classCaptain = true; });
+		int[] ids = EnterPlay("PickCaptain 3 18 18 37 37 7");
 
 		Assert.Equal(ids.OrderBy(i => i), Ids(CardManager.deck).OrderBy(i => i));
 		Assert.NotEqual(ids, Ids(CardManager.deck));
 		Assert.All(CardManager.deck, c => Assert.True(c.cardState == Card.CardState.Deck && !c.isFaceUp && !c.isVisible));
 		Assert.Equal(("20", "0"), (Play.deckCounter.text, Play.discardCounter.text));
-		Assert.True(Play.analyse.activeSelf && Play.marked.activeSelf);
-		Assert.False(Play.retained.activeSelf || Play.exchangedPile.activeSelf || Play.discardPileViewer.activeSelf || Play.selectedValue.activeSelf);
+		Assert.True(Play.marked.activeSelf);
+		Assert.False(Play.analyse.activeSelf || Play.retained.activeSelf || Play.exchangedPile.activeSelf || Play.discardPileViewer.activeSelf || Play.selectedValue.activeSelf);
 		string screen = player.Screen();
-		Assert.Contains("[button] Analyse", screen);
+		Assert.Contains("[button] Mark", screen);
 		Assert.DoesNotContain("Retain", screen);
 		Assert.DoesNotContain("Cards:", screen);
 		Run("click Instructions");
-		Assert.Contains("PlayInstructionsText: " + Play.basePlayInstructions + "\n    " + Play.captainPlayInstructions + "\n    " + Play.detectivePlayInstructions + "\n", player.Screen());
+		Assert.Contains("PlayInstructionsText: " + Play.basePlayInstructions + "\n    " + Play.captainPlayInstructions + "\n    " + Play.tacticianPlayInstructions + "\n", player.Screen());
 		Assert.False(Game.cards.activeSelf);
 		Run("click InstructionsClose");
 		Assert.True(Game.cards.activeSelf);
@@ -81,7 +72,7 @@ public class PlayTests : GameTest
 	[Fact]
 	public void DrawTakesTheTopCardUntilTheHandIsFullOrTheDeckEmpty()
 	{
-		EnterPlay(g => { });
+		EnterPlay("PickAthlete");
 		int top = CardManager.deck[0].id;
 		Draw(1);
 		Assert.Equal(new[] { top }, Ids(CardManager.hand));
@@ -103,7 +94,7 @@ public class PlayTests : GameTest
 	[Fact]
 	public void PlayingSumsThePlayedCardsAndDiscardingFillsThePileViewer()
 	{
-		EnterPlay(g => { }, 1, 22, 5, 6, 7, 8, 9, 10, 13, 14);
+		EnterPlay("PickAthlete", 1, 22, 5, 6, 7, 8, 9, 10, 13, 14);
 		Draw(2);
 		Click(1); // Shove: physical 1, value 0
 		Assert.Equal("1", Play.selectedPhysicalValueText.text);
@@ -134,7 +125,7 @@ public class PlayTests : GameTest
 	[Fact]
 	public void ShuffleBlinksWhileThePileIsBiggerAndIsRefusedForACaptainWithTwoMarkedCards()
 	{
-		EnterPlay(g => g.classCaptain = true);
+		EnterPlay("PickCaptain");
 		Draw(6);
 		Run("click DiscardHand");
 		Draw(6);
@@ -161,7 +152,7 @@ public class PlayTests : GameTest
 	[Fact]
 	public void UndoTakesBackTheMovesOneByOneUntilAShuffle()
 	{
-		EnterPlay(g => { }, 5, 6, 7);
+		EnterPlay("PickAthlete", 5, 6, 7);
 		Draw(3);
 		Click(5);
 		Run("click DiscardHand", "click Undo");
@@ -183,7 +174,7 @@ public class PlayTests : GameTest
 	[Fact]
 	public void DetectiveAnalysesTheTopCardDrawsItOrPutsItAtTheBottom()
 	{
-		EnterPlay(g => g.classDetective = true, 13, 14);
+		EnterPlay("PickDetective", 13, 14);
 		Run("click Analyse");
 		Assert.Equal((13, "Heavy Lift"), (Play.analyseCard.id, Play.analyseCard.nameDisplay.text));
 		Assert.Equal(Play.classAbilityToggleActive, Play.analyseToggle.color);
@@ -196,13 +187,14 @@ public class PlayTests : GameTest
 		Assert.Equal("Draw", Play.ActionDisplayCard(Play.analyseCard));
 		Run("click AnalyseCard");
 		Assert.Equal(new[] { 14 }, Ids(CardManager.hand));
+		Assert.EndsWith(Play.detectivePlayInstructions, Play.playInstructionsText.text);
 		Assert.False(Play.analyseCard.gameObject.activeSelf);
 	}
 
 	[Fact]
 	public void ScholarRetainsOneCardAndDrawsOrDiscardsIt()
 	{
-		EnterPlay(g => g.classScholar = true, 5, 6, 7);
+		EnterPlay("PickScholar", 5, 6, 7);
 		Draw(3);
 		Assert.DoesNotContain("RetainedDiscard", player.Screen());
 		Run("click Retain");
@@ -227,7 +219,7 @@ public class PlayTests : GameTest
 	[Fact]
 	public void CaptainMarksHandCardsScrollsThemAndDiscardsOne()
 	{
-		EnterPlay(g => g.classCaptain = true, 1, 2, 3, 4, 5, 6, 7);
+		EnterPlay("PickCaptain", 1, 2, 3, 4, 5, 6, 7);
 		Draw(6);
 		Run("click Mark");
 		Click(1, 2, 3, 4, 5, 6);
@@ -247,7 +239,13 @@ public class PlayTests : GameTest
 	[Fact]
 	public void TacticianAdaptsADiscardedCardForAHigherExchangeOrAborts()
 	{
-		EnterPlay(g => { g.classTactician = true; g.classScholar = true; }, 27, 21, 5, 22, 1, 6);
+		string txt = dir + "/a.txt"; // no talent joins Tactician and Scholar: an avatar without talents imported in the picker
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(txt, "Name: Class(es): Tactician, Scholar Cards: " + File.ReadAllText(MainScene.AssetsFolder + "/DefaultDeck.txt"));
+		var input = Console.In;
+		Console.SetIn(new StringReader(txt));
+		EnterPlay("ImportAvatar AlertBack", 27, 21, 5, 22, 1, 6);
+		Console.SetIn(input);
 		Draw(1);
 		Run("click DiscardHand");
 		Draw(5);
@@ -309,7 +307,7 @@ public class PlayTests : GameTest
 	[Fact]
 	public void PointingAtACardTellsItsActionAndMenuLeavesPlay()
 	{
-		EnterPlay(g => g.classTactician = true, 5, 6, 7, 8, 9);
+		EnterPlay("PickTactician", 5, 6, 7, 8, 9);
 		Draw(2);
 		Run("click DiscardHand");
 		Draw(3);
