@@ -80,14 +80,17 @@ namespace UnityEngine
     /// comes back empty, not null; broken JSON throws.</summary>
     public static class JsonUtility
     {
+        // made once each: System.Text.Json keeps what it learns of a type in the options instance
+        static readonly JsonSerializerOptions compact = Options(false), pretty = Options(true);
+
         static JsonSerializerOptions Options(bool prettyPrint) =>
             new JsonSerializerOptions { IncludeFields = true, WriteIndented = prettyPrint, IndentSize = 4, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
-        public static string ToJson(object obj, bool prettyPrint) => JsonSerializer.Serialize(obj, obj.GetType(), Options(prettyPrint));
+        public static string ToJson(object obj, bool prettyPrint) => JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? pretty : compact);
 
         public static T FromJson<T>(string json)
         {
-            object result = JsonSerializer.Deserialize<T>(json, Options(false));
+            object result = JsonSerializer.Deserialize<T>(json, compact);
             foreach (var f in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public))
                 if (f.GetValue(result) == null)
                     f.SetValue(result, f.FieldType == typeof(string) ? "" : Array.CreateInstance(f.FieldType.GetElementType(), 0));
