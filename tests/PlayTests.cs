@@ -189,6 +189,10 @@ public class PlayTests : GameTest
 		Assert.Equal(new[] { 14 }, Ids(CardManager.hand));
 		Assert.EndsWith(Play.detectivePlayInstructions, Play.playInstructionsText.text);
 		Assert.False(Play.analyseCard.gameObject.activeSelf);
+
+		CardManager.deck.Clear();
+		Run("click Analyse"); // nothing to analyse
+		Assert.False(Play.analyseCard.gameObject.activeSelf || Play.changeTopCardButton.activeSelf);
 	}
 
 	[Fact]

@@ -48,7 +48,7 @@ public class StartTests : GameTest
 		player.Boot(dir, 1920, 1080);
 		SaveController.Save(); // a save slot, as the game makes one
 		string decks = Path.Combine(dir, "Data", "Decks.csv");
-		File.WriteAllText(decks, File.ReadAllText(decks).Replace(",Shove,", ",Mighty Shove,"));
+		File.WriteAllText(decks, File.ReadAllText(decks).Replace(",Shove,", ",Mighty Shove,") + "\n"); // ends with a newline, as most text files do
 
 		player.Boot(dir, 1920, 1080);
 

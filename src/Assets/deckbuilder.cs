@@ -250,6 +250,7 @@ public class DeckBuilder : MonoBehaviour, IState
             CardManager.SendCardToZone (card, CardManager.pool);
             card.ToggleShowHide(true);
             CardManager.SortCards (CardManager.pool);
+            FilterPool ();
             DisplayFilteredPoolWithOffset (CardManager.filteredPool.IndexOf (card) - Mathf.RoundToInt (poolSlots.Length * 0.5f));
             Singleton<GameManager>.Instance.PlayDefaultSound(GameManager.DefaultSounds.CardPress);
             Singleton<GameManager>.Instance.PlayDefaultSound(GameManager.DefaultSounds.CardMoveSingle);
@@ -259,6 +260,7 @@ public class DeckBuilder : MonoBehaviour, IState
             CardManager.SendCardToZone (card, CardManager.pool);
             card.ToggleShowHide(true);
             CardManager.SortCards (CardManager.pool);
+            FilterPool ();
             DisplayFilteredPoolWithOffset (CardManager.filteredPool.IndexOf (card) - Mathf.RoundToInt (poolSlots.Length * 0.5f));
             break;
         }
@@ -472,12 +474,12 @@ public class DeckBuilder : MonoBehaviour, IState
     public void DisplayFilteredPoolWithOffset (int offset)
     {
         FilterPool ();
-        Singleton<CardManager>.Instance.DisplayCardLine (CardManager.filteredPool, offset, poolSlots, true);
+        filteredPoolOffset = Singleton<CardManager>.Instance.DisplayCardLine (CardManager.filteredPool, offset, poolSlots, true);
     }
 
     public void DisplayDeckWithOffset (int offset)
     {
-        Singleton<CardManager>.Instance.DisplayCardLine (CardManager.deck, offset, deckSlots, true);
+        deckOffset = Singleton<CardManager>.Instance.DisplayCardLine (CardManager.deck, offset, deckSlots, true);
     }
 
     public void RequestRecommendedDeck ()
@@ -562,7 +564,7 @@ public class DeckBuilder : MonoBehaviour, IState
             cardsWeNeed = 1;
         }
 
-        avrgCardVal = (Singleton<GameManager>.Instance.maxCardValue - currDVal) / cardsWeNeed;
+        avrgCardVal = (float)(Singleton<GameManager>.Instance.maxCardValue - currDVal) / cardsWeNeed;
 
         int categoryCount = 0;
         int physCount = 0;

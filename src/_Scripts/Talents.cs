@@ -222,8 +222,9 @@ public class TalentsPicker : MonoBehaviour, IState
             Touch touchZero = Input.GetTouch(0);
             Touch touchOne = Input.GetTouch(1);
 
-            // Sum the previous-frame distances of both touches.
-            float deltaMagnitudeDiff = (touchZero.position - touchZero.deltaPosition).magnitude + (touchOne.position - touchOne.deltaPosition).magnitude;
+            // Change of the distance between both touches, relative to the previous frame's distance.
+            float prevTouchDistance = ((touchZero.position - touchZero.deltaPosition) - (touchOne.position - touchOne.deltaPosition)).magnitude;
+            float deltaMagnitudeDiff = ((touchZero.position - touchOne.position).magnitude - prevTouchDistance) / prevTouchDistance;
 
             // Adjust the Scale of the talents by that amount.
             talentScrollView.content.localScale = new Vector3(
@@ -758,6 +759,7 @@ public class TalentsPicker : MonoBehaviour, IState
         }
 
         // Weed out any 'choice connections' that are already connected to some other talent.
+        resMe.totalChoices = 0;
         if (choiceChildren.Count > 1)
         {
             foreach (Talent c in choiceChildren)

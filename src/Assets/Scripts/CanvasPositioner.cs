@@ -35,7 +35,7 @@ public class CanvasPositioner : MonoBehaviour
 
         fitter.aspectRatio = ratio;
 
-        ReCheck(ratio);
+        ReCheck((float)Screen.width / Screen.height);
     }
 
     public void ReCheck(float currentRatio)

@@ -180,7 +180,7 @@ public class Card : MonoBehaviour, IComparable<Card>, IPointerEnterHandler, IPoi
             cardRect.anchoredPosition = Vector2.Lerp(originRect.anchoredPosition, destinationRect.anchoredPosition, currentMovementTime);
             cardRect.sizeDelta = Vector2.Lerp(originRect.sizeDelta, destinationRect.sizeDelta, currentMovementTime);
             cardRect.position = Vector2.Lerp(originRect.position, destinationRect.position, currentMovementTime);
-            cardRect.localScale = Vector2.Lerp(originRect.localScale, destinationRect.localScale, currentMovementTime);
+            cardRect.localScale = Vector3.Lerp(originRect.localScale, destinationRect.localScale, currentMovementTime);
         }
     }
 
@@ -519,7 +519,7 @@ public class Card : MonoBehaviour, IComparable<Card>, IPointerEnterHandler, IPoi
 
     public int CompareTo(object obj)
     { 
-        return id.CompareTo(obj);
+        return obj is Card card ? CompareTo(card) : id.CompareTo(obj);
     }
 
     public void OnPointerEnter(PointerEventData eventData) {

@@ -11,7 +11,7 @@ class AcceptAllNotNullCertificates : CertificateHandler {
         try {
             X509Certificate2 certificate = new X509Certificate2(certificateData);
             X509Chain chain = new X509Chain();
-            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
             return chain.Build(certificate);
         } catch (Exception) {
             return false;

@@ -1073,6 +1073,7 @@ public class Play : MonoBehaviour, IState
     /// </summary>
     public void ToggleAnalyse(bool show)
     {
+        show &= CardManager.deck.Count > 0;
         analyseIsActive = show;
         if (show)
         {
@@ -1470,6 +1471,7 @@ public class Play : MonoBehaviour, IState
         {
             if (CardManager.adaptedIDs.Contains(CardManager.exchanged[i].id))
             {
+                CardManager.adaptedIDs.Remove(CardManager.exchanged[i].id);
                 PutCardOnBottomOfDeck(CardManager.exchanged[i]);
             }
             else

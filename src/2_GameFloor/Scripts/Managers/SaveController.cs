@@ -181,9 +181,9 @@ public class SaveController : Singleton<SaveController>
         if (Singleton<GameManager>.Instance.classDiplomat) { s += "Diplomat, "; }
         if (s.Length > 0)
         {
-            if (s[s.Length - 1] == ',')
+            if (s.EndsWith(", "))
             {
-                s = s.Remove(s.Length - 1);
+                s = s.Remove(s.Length - 2);
             }
         }
         s += "\r\nCards: ";

@@ -212,7 +212,7 @@ public class CardGenerator : Singleton<CardGenerator>
 		CardManager.pool.Clear();
 		CardManager.deck.Clear();
 
-		string[] lines = cardsData.text.Split("\n"[0]);
+		string[] lines = cardsData.text.Split(new char[] {'\n'}, StringSplitOptions.RemoveEmptyEntries);
 		oldVersion = Regex.Match(lines[0], @"total\s*energy", RegexOptions.IgnoreCase).Success;
 
 		cardCount = lines.Length - 1;
@@ -390,7 +390,7 @@ public class CardGenerator : Singleton<CardGenerator>
 		const string cardsUrl = "https://game.example/updaterequest/cards";
 		const string talentsUrl = "https://game.example/updaterequest/talents";
 
-		while(!initiated)
+		while(!initiated && initiateOperation != null)
 			yield return null;
 
 		updateFeedback = "Updating...\nChecking local version.";
