@@ -162,7 +162,7 @@ public class PlayTests : GameTest
 		Assert.False(Play.selectedValue.activeSelf || Play.selectedPhysicalValue.activeSelf); // no played card counts
 		Run("click Undo");
 		Assert.Equal(new[] { 6, 5 }, Ids(CardManager.hand));
-		Assert.Equal(7, CardManager.deck.Last().id);
+		Assert.Equal(7, CardManager.deck[0].id); // back on top
 
 		Click(5, 5);
 		Run("click Shuffle");

@@ -698,6 +698,13 @@ public class Play : MonoBehaviour, IState
             foreach (Card card in action.cards)
             {
                 CardManager.SendCardToZone(card, action.originList);
+                if (action.originList == CardManager.deck)
+                {
+                    // A drawn card goes back on top of the deck, face down.
+                    CardManager.deck.Remove(card);
+                    CardManager.deck.Insert(0, card);
+                    card.Turn(false);
+                }
             }
 
             GameManager.actionMemory.RemoveAt(0);
