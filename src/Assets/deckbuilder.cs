@@ -250,7 +250,6 @@ public class DeckBuilder : MonoBehaviour, IState
             CardManager.SendCardToZone (card, CardManager.pool);
             card.ToggleShowHide(true);
             CardManager.SortCards (CardManager.pool);
-            FilterPool ();
             DisplayFilteredPoolWithOffset (CardManager.filteredPool.IndexOf (card) - Mathf.RoundToInt (poolSlots.Length * 0.5f));
             Singleton<GameManager>.Instance.PlayDefaultSound(GameManager.DefaultSounds.CardPress);
             Singleton<GameManager>.Instance.PlayDefaultSound(GameManager.DefaultSounds.CardMoveSingle);
@@ -260,7 +259,6 @@ public class DeckBuilder : MonoBehaviour, IState
             CardManager.SendCardToZone (card, CardManager.pool);
             card.ToggleShowHide(true);
             CardManager.SortCards (CardManager.pool);
-            FilterPool ();
             DisplayFilteredPoolWithOffset (CardManager.filteredPool.IndexOf (card) - Mathf.RoundToInt (poolSlots.Length * 0.5f));
             break;
         }
