@@ -100,25 +100,25 @@ public class CardGenerator : Singleton<CardGenerator>
 		}
 		else
 		{
-			FileStream cardsWrite = File.OpenRead(dataFilePath + "/Decks.csv");
-			byte[] rawCardsData = new byte[cardsWrite.Length];
+			FileStream cardsRead = File.OpenRead(dataFilePath + "/Decks.csv");
+			byte[] rawCardsData = new byte[cardsRead.Length];
 
-			Task cardWriteTask = cardsWrite.ReadAsync(rawCardsData, 0, (int)cardsWrite.Length);
-			while(!cardWriteTask.IsCompleted && !cardWriteTask.IsFaulted && !cardWriteTask.IsCanceled)
-				yield return cardWriteTask.AsyncState;
+			Task cardReadTask = cardsRead.ReadAsync(rawCardsData, 0, (int)cardsRead.Length);
+			while(!cardReadTask.IsCompleted && !cardReadTask.IsFaulted && !cardReadTask.IsCanceled)
+				yield return cardReadTask.AsyncState;
 
-			cardsWrite.Close();
+			cardsRead.Close();
 
-			if(cardWriteTask.IsCanceled)
+			if(cardReadTask.IsCanceled)
 			{
 				Debug.Log("Reading cards file was canceled");
 				initiateOperation = null;
 				yield break;
 			}
 
-			if(cardWriteTask.IsFaulted)
+			if(cardReadTask.IsFaulted)
 			{
-				Debug.Log("Reading cards file returned an error: " + cardWriteTask.Exception.Message);
+				Debug.Log("Reading cards file returned an error: " + cardReadTask.Exception.Message);
 				initiateOperation = null;
 				yield break;
 			}
@@ -133,31 +133,31 @@ public class CardGenerator : Singleton<CardGenerator>
 
 		if(!File.Exists(dataFilePath + "/Talents.csv"))
 		{
-			FileStream cardsWrite = File.Create(dataFilePath + "/Talents.csv");
-			if(!cardsWrite.CanWrite)
+			FileStream talentsWrite = File.Create(dataFilePath + "/Talents.csv");
+			if(!talentsWrite.CanWrite)
 			{
 				Debug.Log("Cannot create files.");
 				initiateOperation = null;
-				cardsWrite.Close();
+				talentsWrite.Close();
 				yield break;
 			}
 
-			Task cardWriteTask = cardsWrite.WriteAsync(talentsData.bytes, 0, talentsData.bytes.Length);
-			while(!cardWriteTask.IsCompleted && !cardWriteTask.IsFaulted && !cardWriteTask.IsCanceled)
-				yield return cardWriteTask.AsyncState;
+			Task talentWriteTask = talentsWrite.WriteAsync(talentsData.bytes, 0, talentsData.bytes.Length);
+			while(!talentWriteTask.IsCompleted && !talentWriteTask.IsFaulted && !talentWriteTask.IsCanceled)
+				yield return talentWriteTask.AsyncState;
 
-			cardsWrite.Close();
+			talentsWrite.Close();
 
-			if(cardWriteTask.IsCanceled)
+			if(talentWriteTask.IsCanceled)
 			{
 				Debug.Log("Writing talents file was canceled");
 				initiateOperation = null;
 				yield break;
 			}
 
-			if(cardWriteTask.IsFaulted)
+			if(talentWriteTask.IsFaulted)
 			{
-				Debug.Log("Writing talents file returned an error: " + cardWriteTask.Exception.Message);
+				Debug.Log("Writing talents file returned an error: " + talentWriteTask.Exception.Message);
 				initiateOperation = null;
 				yield break;
 			}
@@ -166,30 +166,30 @@ public class CardGenerator : Singleton<CardGenerator>
 		}
 		else
 		{
-			FileStream cardsWrite = File.OpenRead(dataFilePath + "/Talents.csv");
-			byte[] rawCardsData = new byte[cardsWrite.Length];
+			FileStream talentsRead = File.OpenRead(dataFilePath + "/Talents.csv");
+			byte[] rawTalentsData = new byte[talentsRead.Length];
 
-			Task cardWriteTask = cardsWrite.ReadAsync(rawCardsData, 0, (int)cardsWrite.Length);
-			while(!cardWriteTask.IsCompleted && !cardWriteTask.IsFaulted && !cardWriteTask.IsCanceled)
-				yield return cardWriteTask.AsyncState;
+			Task talentReadTask = talentsRead.ReadAsync(rawTalentsData, 0, (int)talentsRead.Length);
+			while(!talentReadTask.IsCompleted && !talentReadTask.IsFaulted && !talentReadTask.IsCanceled)
+				yield return talentReadTask.AsyncState;
 
-			cardsWrite.Close();
+			talentsRead.Close();
 
-			if(cardWriteTask.IsCanceled)
+			if(talentReadTask.IsCanceled)
 			{
 				Debug.Log("Reading talents file was canceled");
 				initiateOperation = null;
 				yield break;
 			}
 
-			if(cardWriteTask.IsFaulted)
+			if(talentReadTask.IsFaulted)
 			{
-				Debug.Log("Reading talents file returned an error: " + cardWriteTask.Exception.Message);
+				Debug.Log("Reading talents file returned an error: " + talentReadTask.Exception.Message);
 				initiateOperation = null;
 				yield break;
 			}
 
-			talentsData = new TextAsset(Encoding.UTF8.GetString(rawCardsData));
+			talentsData = new TextAsset(Encoding.UTF8.GetString(rawTalentsData));
 
 			if(Singleton<ScenesManager>.Instance.currentScene != ScenesManager.SceneTypes.Menu)
 				Singleton<ScenesManager>.Instance.LoadScene(ScenesManager.SceneTypes.Menu);
@@ -386,7 +386,7 @@ public class CardGenerator : Singleton<CardGenerator>
 	{
 		Debug.Log("Starting Update");
 		updateFeedback = "Waiting for initiation to complete.";
-		const string cardsVersionUrl = "https://game.example/updaterequest/versions";
+		const string versionsUrl = "https://game.example/updaterequest/versions";
 		const string cardsUrl = "https://game.example/updaterequest/cards";
 		const string talentsUrl = "https://game.example/updaterequest/talents";
 
@@ -401,7 +401,7 @@ public class CardGenerator : Singleton<CardGenerator>
 		localVersions.TalentsVersion = SaveController.LoadTalentsVersion();
 
 		updateFeedback = "Updating...\nConnecting to server.";
-		UnityWebRequest versionsRequest = UnityWebRequest.Get(cardsVersionUrl);
+		UnityWebRequest versionsRequest = UnityWebRequest.Get(versionsUrl);
 		versionsRequest.timeout = 45;
 		yield return versionsRequest.SendWebRequest();
 
@@ -653,10 +653,10 @@ public class CardGenerator : Singleton<CardGenerator>
 			Debug.Log("Update: Updating talents.");
 			updateFeedback = "Updating...\nDownloading new talents list.";
 			
-			UnityWebRequest cardsRequest = UnityWebRequest.Get(talentsUrl);
-			yield return cardsRequest.SendWebRequest();
+			UnityWebRequest talentsRequest = UnityWebRequest.Get(talentsUrl);
+			yield return talentsRequest.SendWebRequest();
 
-			if(cardsRequest.isNetworkError)
+			if(talentsRequest.isNetworkError)
 			{
 				Debug.Log("Unable to establish network connection.");
 				updateFeedback = "Update failed: server not found.\nClick here to try again.";
@@ -665,16 +665,16 @@ public class CardGenerator : Singleton<CardGenerator>
 				yield break;
 			}
 			
-			if(cardsRequest.isHttpError)
+			if(talentsRequest.isHttpError)
 			{
-				Debug.Log("Server error " + cardsRequest.responseCode + ".");
+				Debug.Log("Server error " + talentsRequest.responseCode + ".");
 				updateFeedback = "Update failed: server error.\nClick here to try again.";
 				dataStatus ^= UpdateStatus.ToggleFailed;
 				updateOperation = null;
 				yield break;
 			}
 			
-			if(cardsRequest.downloadHandler == null)
+			if(talentsRequest.downloadHandler == null)
 			{
 				Debug.Log("No valid response from server.");
 				updateFeedback = "Update failed: invalid server response.\nClick here to try again.";
@@ -683,7 +683,7 @@ public class CardGenerator : Singleton<CardGenerator>
 				yield break;
 			}
 			
-			if(cardsRequest.downloadHandler.text == "")
+			if(talentsRequest.downloadHandler.text == "")
 			{
 				Debug.Log("Talents file from server is empty.");
 				updateFeedback = "Update failed: invalid server response.\nClick here to try again.";
@@ -692,7 +692,7 @@ public class CardGenerator : Singleton<CardGenerator>
 				yield break;
 			}
 			
-			talentsUpdate = cardsRequest.downloadHandler.text;
+			talentsUpdate = talentsRequest.downloadHandler.text;
 			updateFeedback = "Updating...\nReplacing old talents list.";
 			
 			string filePath = Application.dataPath + "/Data/Talents.csv";
@@ -717,7 +717,7 @@ public class CardGenerator : Singleton<CardGenerator>
 				yield break;
 			}
 			
-			Task writeTask = fileWrite.WriteAsync(cardsRequest.downloadHandler.data, 0, cardsRequest.downloadHandler.data.Length);
+			Task writeTask = fileWrite.WriteAsync(talentsRequest.downloadHandler.data, 0, talentsRequest.downloadHandler.data.Length);
 			while(!writeTask.IsCompleted && !writeTask.IsFaulted && !writeTask.IsCanceled)
 				yield return writeTask.AsyncState;
 			
@@ -744,7 +744,7 @@ public class CardGenerator : Singleton<CardGenerator>
 			dataStatus ^= UpdateStatus.TalentUpdate;
 			SaveController.SaveTalentsVersion(serverVersions.TalentsVersion);
 			
-			cardsRequest = null;
+			talentsRequest = null;
 			fileWrite = null;
 			writeTask = null;
 		}

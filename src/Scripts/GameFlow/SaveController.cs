@@ -154,11 +154,11 @@ public class SaveController : Singleton<SaveController>
             talentColor = Color.white;
         }
 
-        string colorString = SaveStringSanitize(Singleton<GameManager>.Instance.avatarName);
-        colorString += "|" + Singleton<GameManager>.Instance.firstClass;
-        colorString += "|" + talentColor.r + "|" + talentColor.g + "|" + talentColor.b;
+        string slotInfo = SaveStringSanitize(Singleton<GameManager>.Instance.avatarName);
+        slotInfo += "|" + Singleton<GameManager>.Instance.firstClass;
+        slotInfo += "|" + talentColor.r + "|" + talentColor.g + "|" + talentColor.b;
 
-        PlayerPrefs.SetString("saveslot" + saveslot + "info", colorString);
+        PlayerPrefs.SetString("saveslot" + saveslot + "info", slotInfo);
 
         PlayerPrefs.SetString("saveslot" + saveslot + "data", SaveJSON(false));
     }
