@@ -551,7 +551,7 @@ public class TalentsPicker : MonoBehaviour, IState
             Singleton<GameManager>.Instance.ShowAlert("No starting class found in talents.");
             return;
         }
-        xpLabel.text = ((int)totalXP).ToString() + " xp";
+        xpLabel.text = totalXP.ToString() + " xp";
         List<int> allReserved = new List<int>();
         allReserved = ReserveTalentPosition(adventurerNode, null, allReserved);
         if (allReserved == null)
@@ -596,7 +596,7 @@ public class TalentsPicker : MonoBehaviour, IState
                 if (reservedTalent.branchParent.type.HasFlag(Talent.TalentType.Class))
                 {
                     totalXP += 2;
-                    xpLabel.text = ((int)totalXP).ToString() + " xp";
+                    xpLabel.text = totalXP.ToString() + " xp";
                 }
         }
         // Adjust the content of the scroll area to fit the talents
