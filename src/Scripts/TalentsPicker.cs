@@ -206,9 +206,8 @@ public class TalentsPicker : MonoBehaviour, IState
         talentPickerInstructions.SetActive(false);
         foreach (Talent t in Singleton<GameManager>.Instance.allTalents)
         {
-            Component comp = t as Component;
-            comp.transform.SetParent(Singleton<GameManager>.Instance.transform);
-            comp.gameObject.SetActive(false);
+            t.transform.SetParent(Singleton<GameManager>.Instance.transform);
+            t.gameObject.SetActive(false);
         }
         Singleton<GameManager>.Instance.RecalculateDeckValues();
         if (preserveAvatar) SaveController.Save();
@@ -1115,9 +1114,8 @@ public class TalentsPicker : MonoBehaviour, IState
         }
         foreach (Talent t in tinyTalentList)
         {
-            Component comp = t as Component;
-            comp.transform.SetParent(Singleton<GameManager>.Instance.transform);
-            comp.gameObject.SetActive(false);
+            t.transform.SetParent(Singleton<GameManager>.Instance.transform);
+            t.gameObject.SetActive(false);
         }
         tinyTalentList.Clear();
 
@@ -1313,9 +1311,8 @@ public class TalentsPicker : MonoBehaviour, IState
         }
         foreach (Talent t in tinyTalentList)
         {
-            Component comp = t as Component;
-            comp.transform.SetParent(Singleton<GameManager>.Instance.transform);
-            comp.gameObject.SetActive(false);
+            t.transform.SetParent(Singleton<GameManager>.Instance.transform);
+            t.gameObject.SetActive(false);
         }
         tinyTalentList.Clear();
         talentChoiceWindow.gameObject.SetActive(false);
