@@ -338,7 +338,7 @@ public class DeckBuilder : MonoBehaviour, IState
         }
 
         bool isPlayable = true;
-        if (CardManager.deck.Count < 20)
+        if (CardManager.deck.Count < minimumDeckCount)
         {
             Singleton<GameManager>.Instance.ShowAlert("You have less than 20 cards.");
             isPlayable = false;
@@ -624,7 +624,7 @@ public class DeckBuilder : MonoBehaviour, IState
         List<Card> bosscards = CardManager.pool.FindAll (c => c.isBossCard);
         Play.Shuffle (bosscards);
         bosscards.Sort (CompareCardToRatio);
-        for (int i = 0; i < (Singleton<GameManager>.Instance.bosscardsAllowed - currBossCount) && CardManager.deck.Count < 20; i++)
+        for (int i = 0; i < (Singleton<GameManager>.Instance.bosscardsAllowed - currBossCount) && CardManager.deck.Count < minimumDeckCount; i++)
         {
             CardManager.SendCardToZone (bosscards [i], CardManager.deck);
         }
