@@ -21,9 +21,9 @@ public class CardsScaler : MonoBehaviour
     {
         ratio = activeCanvasPositioner.ratio;
 
-        var positioner = activeCanvasPositioner.GetComponent<CanvasScaler>();
-        if(positioner != null)
-            resolution = positioner.referenceResolution;
+        var activeScaler = activeCanvasPositioner.GetComponent<CanvasScaler>();
+        if(activeScaler != null)
+            resolution = activeScaler.referenceResolution;
         
 
         scaler.referenceResolution = resolution;
