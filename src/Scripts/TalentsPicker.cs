@@ -206,9 +206,8 @@ public class TalentsPicker : MonoBehaviour, IState
         talentPickerInstructions.SetActive(false);
         foreach (Talent t in Singleton<GameManager>.Instance.allTalents)
         {
-            Component comp = t as Component;
-            comp.transform.SetParent(Singleton<GameManager>.Instance.transform);
-            comp.gameObject.SetActive(false);
+            t.transform.SetParent(Singleton<GameManager>.Instance.transform);
+            t.gameObject.SetActive(false);
         }
         Singleton<GameManager>.Instance.RecalculateDeckValues();
         if (preserveAvatar) SaveController.Save();
@@ -551,7 +550,7 @@ public class TalentsPicker : MonoBehaviour, IState
             Singleton<GameManager>.Instance.ShowAlert("No starting class found in talents.");
             return;
         }
-        xpLabel.text = ((int)totalXP).ToString() + " xp";
+        xpLabel.text = totalXP.ToString() + " xp";
         List<int> allReserved = new List<int>();
         allReserved = ReserveTalentPosition(adventurerNode, null, allReserved);
         if (allReserved == null)
@@ -596,7 +595,7 @@ public class TalentsPicker : MonoBehaviour, IState
                 if (reservedTalent.branchParent.type.HasFlag(Talent.TalentType.Class))
                 {
                     totalXP += 2;
-                    xpLabel.text = ((int)totalXP).ToString() + " xp";
+                    xpLabel.text = totalXP.ToString() + " xp";
                 }
         }
         // Adjust the content of the scroll area to fit the talents
@@ -1115,9 +1114,8 @@ public class TalentsPicker : MonoBehaviour, IState
         }
         foreach (Talent t in tinyTalentList)
         {
-            Component comp = t as Component;
-            comp.transform.SetParent(Singleton<GameManager>.Instance.transform);
-            comp.gameObject.SetActive(false);
+            t.transform.SetParent(Singleton<GameManager>.Instance.transform);
+            t.gameObject.SetActive(false);
         }
         tinyTalentList.Clear();
 
@@ -1313,9 +1311,8 @@ public class TalentsPicker : MonoBehaviour, IState
         }
         foreach (Talent t in tinyTalentList)
         {
-            Component comp = t as Component;
-            comp.transform.SetParent(Singleton<GameManager>.Instance.transform);
-            comp.gameObject.SetActive(false);
+            t.transform.SetParent(Singleton<GameManager>.Instance.transform);
+            t.gameObject.SetActive(false);
         }
         tinyTalentList.Clear();
         talentChoiceWindow.gameObject.SetActive(false);
