@@ -270,7 +270,7 @@ public class Play : MonoBehaviour, IState
     /// </summary>
     public Transform retainedSlot;
     /// <summary>
-    /// The transform of the retained discard button.
+    /// The transform of the retained draw button.
     /// </summary>
     public Transform retainedDrawButton;
     /// <summary>
