@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 6: the deck builder, reached as the game reaches it, with the avatar set in GameManager.</summary>
+/// <summary>The deck builder, reached as the game reaches it, with the avatar set in GameManager.</summary>
 public class DeckbuilderTests : GameTest
 {
 

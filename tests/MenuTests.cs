@@ -6,7 +6,7 @@ using UnityEngine.Rendering.PostProcessing;
 using Xunit;
 using Settings = GameManager.Settings;
 
-/// <summary>Issue 4: the Menu's own jobs (options, delete all saves, exit, the window's canvases, sounds), tried as a new user would.</summary>
+/// <summary>The Menu's own jobs (options, delete all saves, exit, the window's canvases, sounds), tried as a new user would.</summary>
 public class MenuTests : GameTest
 {
 	readonly TextWriter console = Console.Out;

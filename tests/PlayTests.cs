@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 7: the Play screen, reached as the game reaches it (avatar set, default deck in the deck), tried as a new user would.</summary>
+/// <summary>The Play screen, reached as the game reaches it (avatar set, default deck in the deck), tried as a new user would.</summary>
 public class PlayTests : GameTest
 {
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using PlayerState = SaveController.PlayerState;
 
-/// <summary>Issue 8: saved avatars (save slots, export and import files, old saves, deleting), tried as a new user would.</summary>
+/// <summary>Saved avatars (save slots, export and import files, old saves, deleting), tried as a new user would.</summary>
 public class SavesTests : GameTest
 {
 	readonly TextReader input = Console.In;

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 3: the start, tried as a new user would, on an empty data folder and again on the same one.</summary>
+/// <summary>The start, tried as a new user would, on an empty data folder and again on the same one.</summary>
 public class StartTests : GameTest
 {
 

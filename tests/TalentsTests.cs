@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 5: the talent picker, tried as a new user would: a new avatar from the Menu, its first class, its talents and aptitudes.</summary>
+/// <summary>The talent picker, tried as a new user would: a new avatar from the Menu, its first class, its talents and aptitudes.</summary>
 public class TalentsTests : GameTest
 {
 

@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-/// <summary>Issue 9: the data update against the update server stand-in (stubs/UpdateServer), started on a free
+/// <summary>The data update against the update server stand-in (stubs/UpdateServer), started on a free
 /// loopback port as the user would start it, with FOF_UPDATE_SERVER pointing the game at it.</summary>
 public class UpdateTests : GameTest
 {
