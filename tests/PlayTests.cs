@@ -189,6 +189,10 @@ public class PlayTests : GameTest
 		Assert.Equal(new[] { 14 }, Ids(CardManager.hand));
 		Assert.EndsWith(Play.detectivePlayInstructions, Play.playInstructionsText.text);
 		Assert.False(Play.analyseCard.gameObject.activeSelf);
+		Run("click Analyse", "click Undo"); // 14 goes back on top: the view closes
+		Assert.False(Play.analyseCard.gameObject.activeSelf);
+		Run("click Analyse", "click AnalyseCard");
+		Assert.Equal(new[] { 14 }, Ids(CardManager.hand));
 
 		CardManager.deck.Clear();
 		Run("click Analyse"); // nothing to analyse

@@ -704,6 +704,7 @@ public class Play : MonoBehaviour, IState
                     CardManager.deck.Remove(card);
                     CardManager.deck.Insert(0, card);
                     card.Turn(false);
+                    ToggleAnalyse(false);
                 }
             }
 
